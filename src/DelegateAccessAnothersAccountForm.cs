@@ -440,7 +440,7 @@ namespace DominoAddin
         {
             // The profile name is the one Outlook is running with, so importing this file targets
             // the current profile rather than creating a new one.
-            string prfFile = prftemplate.Replace(VAR_PROF_NAME, ThisAddIn.getCurrentProfileName());
+            string prfFile = prftemplate.Replace(VAR_PROF_NAME, UserAccount.getCurrentProfileName());
             // The address lookup runs before any file is touched. A failed or disabled lookup
             // therefore only shows the not-found message and leaves any earlier PRF file as it
             // was.

@@ -182,7 +182,7 @@ namespace DominoAddin
                 {
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
                 }
-                ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(ThisAddIn.ValidateRemoteCertificate);
+                ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(SharedRibbon.ValidateRemoteCertificate);
                 sw.Start();
                 response = request.GetResponse() as HttpWebResponse;
                 if(response.ContentType != "application/json" && request.Method != "DELETE")

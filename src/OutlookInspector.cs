@@ -24,6 +24,44 @@ namespace DominoAddin
 
         public event EventHandler<InvalidateEventArgs> InvalidateControl;
 
+        public OutlookInspector(Inspector inspector)
+        {
+            m_Window = inspector;
+            m_Mail = inspector.CurrentItem as MailItem;
+            m_Appointment = inspector.CurrentItem as AppointmentItem;
+            if (m_Mail != null)
+            {
+                m_Mail.PropertyChange += new ItemEvents_10_PropertyChangeEventHandler(mailPropChangeHandler);
+            }
+            if (m_Appointment != null)
+            {
+                m_Appointment.PropertyChange += new ItemEvents_10_PropertyChangeEventHandler(meetingPropChangeHandler);
+                m_Appointment.PropertyChange += new ItemEvents_10_PropertyChangeEventHandler(ThisAddIn.sr.PropChangeHandler);
+            }
+            ((InspectorEvents_10_Event)m_Window).Close += new InspectorEvents_10_CloseEventHandler(OutlookInspectorWindow_Close);
+        }
+
+        /// <summary>
+        /// Unsubscribes the item and window events and tells the owner that the window is gone.
+        /// </summary>
+        private void OutlookInspectorWindow_Close()
+        {
+            if (m_Mail != null)
+            {
+                m_Mail.PropertyChange -= new ItemEvents_10_PropertyChangeEventHandler(mailPropChangeHandler);
+            }
+            if (m_Appointment != null)
+            {
+                m_Appointment.PropertyChange -= new ItemEvents_10_PropertyChangeEventHandler(meetingPropChangeHandler);
+                m_Appointment.PropertyChange -= new ItemEvents_10_PropertyChangeEventHandler(ThisAddIn.sr.PropChangeHandler);
+            }
+            ((InspectorEvents_10_Event)m_Window).Close -= new InspectorEvents_10_CloseEventHandler(OutlookInspectorWindow_Close);
+            if (Close != null)
+            {
+                Close(this, EventArgs.Empty);
+            }
+        }
+
         /// <summary>
         /// Splits on ';', trims each piece and keeps the first copy of each (case-sensitive),
         /// joined by "; ". Example: "Room A;Room B; Room A" gives "Room A; Room B". Null or blank

@@ -1,4 +1,3 @@
-using Microsoft.Office.Tools.Ribbon;
 using System.Security.Cryptography;
 using System;
 using System.Collections.Generic;

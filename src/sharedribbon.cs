@@ -346,7 +346,7 @@ namespace DominoAddin
             return retObj;
         }
 
-        private static bool ValidateRemoteCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors policyErrors)
+        internal static bool ValidateRemoteCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors policyErrors)
         {
             string configSettingsKey = UserAccount.configSettingsKey;
             string ignoreSslErrors = Registry.GetValue(configSettingsKey, "IgnoreSslErrors", 0) as string;
