@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -29,6 +30,7 @@ namespace DominoAddin.Tests
         private static Control ui;
         private static Thread uiThread;
         private static Exception failure;
+        private static List<System.Windows.Forms.Timer> timers = new List<System.Windows.Forms.Timer>();
 
         public static DominoServer.Server Server { get; private set; }
         public static OutlookHost.Host Host { get; private set; }
@@ -86,7 +88,8 @@ namespace DominoAddin.Tests
         }
 
         /// <summary>
-        /// Runs a test body on the UI thread, with message boxes closed.
+        /// Runs a test body on the UI thread, with message boxes closed, starting from the
+        /// explorer with no item window open.
         /// </summary>
         public static void Run(Action test)
         {
@@ -98,41 +101,52 @@ namespace DominoAddin.Tests
                 GlobalClass.bgThreadID = Thread.CurrentThread.ManagedThreadId;
                 try
                 {
+                    while (Host.Application.ActiveInspector() != null)
+                    {
+                        Host.Close();
+                    }
+                    Host.Run("explorer");
                     test();
                 }
                 catch (Exception e)
                 {
                     thrown = e;
                 }
+                timers.ForEach(t => t.Dispose());
+                timers.Clear();
                 GlobalClass.bgThreadID = 0;
             }));
             if (thrown != null || failure != null)
             {
-                ExceptionDispatchInfo.Capture(thrown ?? failure).Throw();
+                ExceptionDispatchInfo.Capture(failure ?? thrown).Throw();
             }
         }
 
         /// <summary>
-        /// Drives the next dialog of the given kind once it is on screen, as the user would.
+        /// Drives the next dialog of the given kind once it is on screen and ready, as the user
+        /// would. A dialog that is not ready in time is closed and the test fails.
         /// </summary>
-        public static void Drive<TForm>(Action<TForm> drive) where TForm : Form
+        public static void Drive<TForm>(Action<TForm> drive, Func<TForm, bool> ready = null) where TForm : Form
         {
+            DateTime end = DateTime.Now.AddSeconds(30);
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 50 };
+            timers.Add(timer);
             timer.Tick += (sender, e) =>
             {
-                TForm form = Application.OpenForms.OfType<TForm>().LastOrDefault(f => f.Visible);
+                TForm form = Application.OpenForms.OfType<TForm>().LastOrDefault(f => f.Visible && (ready == null || ready(f) || DateTime.Now > end));
                 if (form == null)
                 {
                     return;
                 }
-                timer.Dispose();
+                timer.Stop();
                 try
                 {
+                    Assert.True(DateTime.Now <= end, form.Name + " not ready in time");
                     drive(form);
                 }
                 catch (Exception ex)
                 {
-                    failure = ex;
+                    failure = failure ?? ex;
                     form.Close();
                 }
             };
@@ -140,16 +154,46 @@ namespace DominoAddin.Tests
         }
 
         /// <summary>
-        /// A control or other private member of a form.
+        /// Types names into the next address book dialog and clicks OK.
+        /// </summary>
+        public static void SelectNames(string names)
+        {
+            Drive<Form>(f =>
+            {
+                f.Controls["names"].Text = names;
+                ((Button)f.Controls["ok"]).PerformClick();
+            }, f => f.Controls["names"] != null);
+        }
+
+        /// <summary>
+        /// A control or other private member of a form, or a static member of a type.
         /// </summary>
         public static T Get<T>(object owner, string name)
         {
-            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+            Type type = owner as Type ?? owner.GetType();
+            return (T)type.GetField(name, BindingFlags.Static | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner is Type ? null : owner);
         }
 
         public static void Click(object owner, string button)
         {
             Get<Button>(owner, button).PerformClick();
+        }
+
+        public static object Call(object owner, string method, params object[] args)
+        {
+            Type type = owner as Type ?? owner.GetType();
+            return type.GetMethod(method, BindingFlags.Static | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(owner is Type ? null : owner, args);
+        }
+
+        /// <summary>
+        /// The Domino stand-in's state of a user, to read or change under its lock.
+        /// </summary>
+        public static void OnServer(string user, Action<DominoServer.User> use)
+        {
+            lock (Server.Data.Lock)
+            {
+                use(Server.Data.FindUser(user));
+            }
         }
 
         /// <summary>
