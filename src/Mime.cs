@@ -451,7 +451,7 @@ namespace DominoAddin
 
             int sourceIndex = 0;        /* current index in sourceString                         */
             // Each input char gives at most one output byte, so the buffer length is an upper
-            // bound. Bytes left unused stay zero and are decoded along with the rest.
+            // bound.
             int destIndex = 0;          /* current index in resultarray                          */
 
             // Underscores become spaces as in RFC 2047 Q-encoding, so a literal '_' in a body is
@@ -549,6 +549,7 @@ namespace DominoAddin
                 }
             }
 
+            Array.Resize(ref resultArray, destIndex);
             return resultArray;
 
         }

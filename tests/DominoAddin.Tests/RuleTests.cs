@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using Microsoft.Office.Interop.Outlook;
+using Microsoft.Win32;
+using Xunit;
+
+namespace DominoAddin.Tests
+{
+    /// <summary>
+    /// The rules, branches and error paths the jobs rest on.
+    /// </summary>
+    public class RuleTests
+    {
+        private static string Url(string path)
+        {
+            return "http://" + Outlook.ServerAddress + path;
+        }
+
+        [Fact]
+        public void RestBackOff_SkipsCallsAfterAnErrorUntilCleared()
+        {
+            Outlook.Run(() =>
+            {
+                Assert.False(GlobalClass.skipRestCall());
+                GlobalClass.setRestError();
+                Assert.True(GlobalClass.skipRestCall());
+                Assert.Null(DominoRestServices.getRestData<DominoServices>(Url("/api")));
+                GlobalClass.clearRestError();
+                Assert.False(GlobalClass.skipRestCall());
+                Assert.Equal(3, DominoRestServices.getRestData<DominoServices>(Url("/api")).Services.Count);
+            });
+        }
+
+        [Fact]
+        public void UserAccount_ResolvesTheServersLinks()
+        {
+            Outlook.Run(() =>
+            {
+                Assert.Equal("/mail/boek.nsf/", UserAccount.mailFile);
+                Assert.Equal(Url("/mail/boek.nsf/api/mail/trash"), UserAccount.trashURL);
+                Assert.Equal(Url("/mail/boek.nsf/api/mail/delegates/Carl%20Dahl%2fOrg"), UserAccount.getDelegateResourceUrl("Carl Dahl/Org"));
+                Assert.Equal("disabled", UserAccount.getRESTServiceURL("Calendar"));
+                Assert.Equal(new string[] { "Stockholm", "Oslo" }, RoomPickerForm.getSites());
+
+                UserAccount.pwURL = "/password";
+                Assert.Equal(Url("/password"), UserAccount.pwURL);
+                UserAccount.pwURL = "";
+
+                Assert.True(UserAccount.isSameUser(Outlook.ServerAddress, "Bo Ek/Org", Outlook.ServerAddress, Outlook.USER));
+                Assert.False(UserAccount.isSameUser(Outlook.ServerAddress, "Anna Berg/Org", Outlook.ServerAddress, Outlook.USER));
+                Assert.False(UserAccount.isSameUser("other:1", Outlook.USER, Outlook.ServerAddress, Outlook.USER));
+            });
+        }
+
+        [Fact]
+        public void RestErrors_AWrongPasswordOrANonJsonReplyClearTheSavedPassword()
+        {
+            Outlook.Run(() =>
+            {
+                object saved = Registry.GetValue(Outlook.AccountKey + Outlook.USER, "Password", null);
+                try
+                {
+                    ArgumentException e = Assert.Throws<ArgumentException>(() => DominoRestServices.GetRestResponseFromURL(Url("/api"), "wrong"));
+                    Assert.StartsWith("Invalid Password", e.Message);
+                    Assert.Equal("", Registry.GetValue(Outlook.AccountKey + Outlook.USER, "Password", null));
+
+                    Registry.SetValue(Outlook.AccountKey + Outlook.USER, "Password", saved);
+                    Assert.Null(DominoRestServices.getRestData<DominoServices>(Url("/mail/boek.nsf/0/60718293A4B5C6D7E8F90A1B2C3D4E5F/?OpenDocument")));
+                    Assert.Equal("", Registry.GetValue(Outlook.AccountKey + Outlook.USER, "Password", null));
+
+                    Registry.SetValue(Outlook.AccountKey + Outlook.USER, "Password", saved);
+                    Assert.Null(DominoRestServices.getDelegateInfo("nobody@example.com"));
+                    Assert.True(GlobalClass.skipRestCall());
+                }
+                finally
+                {
+                    Registry.SetValue(Outlook.AccountKey + Outlook.USER, "Password", saved);
+                    GlobalClass.clearRestError();
+                }
+                Assert.Equal("bo1234", UserAccount.password);
+            });
+        }
+
+        [Fact]
+        public void QuotaStatus_FollowsTheWarningAndQuotaSizes()
+        {
+            Outlook.Run(() =>
+            {
+                SharedRibbon ribbon = ThisAddIn.sr;
+                // enabled, quota, warning, used: details shown, cleanup offered, warning text
+                object[][] cases =
+                {
+                    new object[] { false, "1000", "900", "500", false, false, "UnlimitedQuota" },
+                    new object[] { true, "1000", "0", "1000", true, false, "DBMHelperText" },
+                    new object[] { true, "1000", "0", "1001", true, true, "MailOverQuota" },
+                    new object[] { true, "1000", "900", "900", true, false, "DBMHelperText" },
+                    new object[] { true, "1000", "900", "901", true, true, "MailAlmostAtQuota" },
+                    new object[] { true, "1000", "900", "1001", true, true, "MailOverQuota" },
+                };
+                try
+                {
+                    foreach (object[] c in cases)
+                    {
+                        GlobalClass.quotaResponse = new QuotaResponse() { enabled = (bool)c[0], quotaSize = (string)c[1], warningSize = (string)c[2], usedSize = (string)c[3] };
+                        Assert.Equal(c[4], ribbon.MailQuotaDetailsGetVisible(null));
+                        Assert.Equal(c[5], ribbon.CleanupButtonGetVisible(null));
+                        Assert.Equal(c[5], ribbon.MailQuotaUsageWarningImageGetVisible(null));
+                        Assert.StartsWith(ThisAddIn.tr((string)c[6]), ribbon.MailQuotaUsageWarningLabelGetText(null));
+                    }
+                }
+                finally
+                {
+                    GlobalClass.quotaResponse = null;
+                }
+            });
+        }
+
+        [Fact]
+        public void DelegateRights_MapToTheDialogAndToTextBothWays()
+        {
+            Outlook.Run(() =>
+            {
+                // read, create, edit, delete
+                List<DelegateInfo.DelegateAccess> grants = new List<DelegateInfo.DelegateAccess>();
+                foreach (bool[] r in new bool[][] { new[] { true, false, false, false }, new[] { true, true, false, false }, new[] { true, true, true, false }, new[] { true, true, false, true }, new[] { true, true, true, true } })
+                {
+                    grants.Add(new DelegateInfo.DelegateAccess() { what = "mail", read = r[0], create = r[1], edit = r[2], delete = r[3] });
+                    grants.Add(new DelegateInfo.DelegateAccess() { what = "calendar", read = r[0], create = r[1], edit = r[1], delete = r[1] });
+                }
+                foreach (DelegateInfo.DelegateAccess grant in grants)
+                {
+                    DelegatePrivilegesForm form = new DelegatePrivilegesForm();
+                    form.PopulateData(new DelegateInfo() { name = "Carl Dahl/Org", access = grant });
+                    DelegateInfo result = form.getModificationResult();
+                    Assert.Equal("Carl Dahl/Org", result.getUserId());
+                    Assert.True(grant.SameAs(result.access), grant.what + " " + DelegationForm.DelegateInfoToAccessString(grant));
+                    form.Dispose();
+                }
+                Assert.Null(new DelegatePrivilegesForm().getModificationResult());
+
+                Assert.Equal("read, edit, create and send, delete", DelegationForm.DelegateInfoToAccessString(grants[8]));
+                Assert.Equal("read, create", DelegationForm.DelegateInfoToAccessString(new DelegateInfo.DelegateAccess() { what = "calendar", read = true, create = true }));
+                Assert.Equal("", DelegationForm.DelegateInfoToAccessString(new DelegateInfo.DelegateAccess() { what = "nothing" }));
+            });
+        }
+
+        [Fact]
+        public void NK2Writer_WritesHeaderEntriesAndFooterAndSkipsInvalidAddresses()
+        {
+            byte[] nk2 = new NK2Writer(new List<RecentContacts.PersonRecord>()
+            {
+                new RecentContacts.PersonRecord() { displayName = "Printer Room", email = "printer-room" },
+                new RecentContacts.PersonRecord() { displayName = "Anna Berg", email = "anna.berg@example.com" },
+            }).parseNK2();
+            Assert.Equal(new byte[] { 0x0D, 0xF0, 0xAD, 0xBA, 0x0A, 0, 0, 0, 1, 0, 0, 0 }, nk2.Take(12));
+            Assert.Equal(1u, BitConverter.ToUInt32(nk2, 12));
+            Assert.Equal(11u, BitConverter.ToUInt32(nk2, 16));
+            Assert.Equal(0x6001001Fu, BitConverter.ToUInt32(nk2, 20));
+            Assert.Equal(0x0013FD90u, BitConverter.ToUInt32(nk2, 24));
+            int length = (int)BitConverter.ToUInt32(nk2, 36);
+            Assert.Equal("anna.berg@example.com\0", Encoding.Unicode.GetString(nk2, 40, length));
+            Assert.Equal(0x0FFF0102u, BitConverter.ToUInt32(nk2, 40 + length));
+            Assert.Equal(new byte[] { 0, 0, 0, 0, 0x50, 0x4D, 0xF4, 0x7D, 0x72, 0xB6, 0xCA, 0x01 }, nk2.Skip(nk2.Length - 12));
+            Assert.Empty(new NK2Writer(null).parseNK2());
+        }
+
+        [Fact]
+        public void Mime_DecodesQuotedPrintableAndBase64BodiesAndKeepsWhatItCannotRead()
+        {
+            Outlook.Run(() =>
+            {
+                MailItem mail = new MailItem(Outlook.Host.Application);
+                Mime.convertMimeToMailItem("Content-Type: text/plain; charset=UTF-8\r\nContent-Transfer-Encoding: quoted-printable\r\n\r\nCaf=C3=A9 au=\r\n lait", mail);
+                Assert.Equal("<html>Café au lait</html>", mail.HTMLBody);
+
+                Mime.convertMimeToMailItem("Content-Type: text/plain; charset=UTF-8\r\nContent-Transfer-Encoding: base64\r\n\r\n" +
+                    Convert.ToBase64String(Encoding.UTF8.GetBytes("Hej då")), mail);
+                Assert.Equal("<html>Hej då</html>", mail.HTMLBody);
+
+                Mime.convertMimeToMailItem("Subject: no content type\r\n\r\nbody", mail);
+                Assert.Equal("message.mht", mail.Attachments[1].FileName);
+                Assert.Equal("Subject: no content type\r\n\r\nbody", Encoding.UTF8.GetString(mail.Attachments[1].Content));
+            });
+        }
+
+        [Fact]
+        public void DelegateAccessCache_KeepsTheServersAnswerUntilRefreshed()
+        {
+            Outlook.Run(() =>
+            {
+                const string ANNA = "anna.berg@example.com";
+                Func<DominoServer.Access> bosRights = () => Outlook.Server.Data.FindUser(ANNA).Delegates.First(d => d.Email == Outlook.USER).Access;
+                Assert.Equal("mail", OutlookInspector.getDelegateAccessInfo(ANNA, true).what);
+                Outlook.OnServer(ANNA, u => bosRights().What = "calendar");
+                try
+                {
+                    Assert.Equal("mail", OutlookInspector.getDelegateAccessInfo(ANNA).what);
+                    Assert.Equal("calendar", OutlookInspector.getDelegateAccessInfo(ANNA, true).what);
+                }
+                finally
+                {
+                    Outlook.OnServer(ANNA, u => bosRights().What = "mail");
+                    OutlookInspector.getDelegateAccessInfo(ANNA, true);
+                }
+                Assert.Null(OutlookInspector.getDelegateAccessInfo("nobody@example.com"));
+                GlobalClass.clearRestError();
+            });
+        }
+
+        [Fact]
+        public void RoomFinder_EndTimesRunToMidnightOfTheNextDay()
+        {
+            Outlook.Run(() =>
+            {
+                RoomPickerForm form = new RoomPickerForm();
+                ComboBox start = Outlook.Get<ComboBox>(form, "findRoomsStartTimePicker");
+                ComboBox end = Outlook.Get<ComboBox>(form, "findRoomMeetingLenghtPicker");
+                Assert.Equal(48, start.Items.Count);
+                Assert.Equal("09:00", start.Text);
+                start.SelectedIndex = start.FindStringExact("22:00");
+                Assert.Equal(new string[] { "22:30", "23:00", "23:30", "00:00" }, end.Items.Cast<string>());
+                end.SelectedIndex = 3;
+                Assert.Equal("2h 0min", Outlook.Get<Label>(form, "labelMeetingLen").Text);
+                Assert.Equal(form.getStartTime.Date.AddDays(1), form.getEndTime);
+            });
+        }
+
+        [Fact]
+        public void DataProtection_RoundTripsAndRefusesForeignData()
+        {
+            byte[] secret = DataProtection.Protect("bo1234");
+            Assert.NotEqual(Encoding.ASCII.GetBytes("bo1234"), secret);
+            Assert.Equal("bo1234", DataProtection.Unprotect(secret));
+            Assert.Null(DataProtection.Unprotect(new byte[] { 1, 2, 3, 4 }));
+        }
+    }
+}
