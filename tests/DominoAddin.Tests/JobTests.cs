@@ -56,6 +56,7 @@ namespace DominoAddin.Tests
                     Assert.True(u.Ooo.Enabled);
                     Assert.Equal("Back on Monday", u.Ooo.Message);
                 });
+                Assert.Equal("Back on Monday", DominoRestServices.getRestData<OOOResponse>(UserAccount.oooURL).message);
                 Assert.Contains("labelControl label label=\"Automatic replies are turned on", Outlook.Host.DescribeRibbon());
 
                 Outlook.Host.Click("Turnoff");
@@ -107,6 +108,7 @@ namespace DominoAddin.Tests
                 Outlook.Drive<MailCleanupProgressForm>(f => Outlook.Click(f, "buttonClose"), f => Outlook.Get<Button>(f, "buttonClose").Enabled);
                 Outlook.Host.Click("MailBoxCleanupButton");
                 Outlook.OnServer(Outlook.USER, u => Assert.Empty(u.Trash));
+                Assert.Equal(0, SharedRibbon.getNumItemsInTrash());
             });
         }
 

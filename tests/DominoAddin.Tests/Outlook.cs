@@ -79,6 +79,7 @@ namespace DominoAddin.Tests
             ServerAddress = "127.0.0.1:" + port;
 
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Office\16.0\Outlook\Profiles\" + PROFILE, false);
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Microsoft\Outlook\", PROFILE + ".nk2"));
             string profile = Path.Combine(Path.GetTempPath(), PROFILE + ".txt");
             File.WriteAllText(profile, File.ReadAllText(Path.Combine(dir, "profile.txt")).Replace("profile: Domino", "profile: " + PROFILE));
             Registry.SetValue(AccountKey + USER, "Password", DataProtection.Protect("bo1234"));
