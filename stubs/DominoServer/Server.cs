@@ -492,7 +492,7 @@ namespace DominoServer
             {
                 return Error(400);
             }
-            User user = Data.FindUser(posted.Name) ?? Data.FindUser(posted.Email);
+            User user = Resolve(posted);
             if (user == null)
             {
                 return Error(404, "unknown user");

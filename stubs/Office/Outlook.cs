@@ -351,7 +351,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public MAPIFolder this[object index]
         {
-            get { return index is string ? list.Find(f => f.Name == (string)index) : list[(int)index - 1]; }
+            get { return list.Find(f => f.Name == (string)index); }
         }
 
         public MAPIFolder Add(string Name)

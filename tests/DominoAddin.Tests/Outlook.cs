@@ -28,7 +28,6 @@ namespace DominoAddin.Tests
         public static readonly string AccountKey = OutlookHost.Host.OUTLOOK_KEY + @"Profiles\" + PROFILE + @"\9375CFF0413111d3B88A00104B2A6676\00000001\";
 
         private static Control ui;
-        private static Thread uiThread;
         private static Exception failure;
         private static List<System.Windows.Forms.Timer> timers = new List<System.Windows.Forms.Timer>();
 
@@ -40,7 +39,7 @@ namespace DominoAddin.Tests
         {
             ManualResetEvent ready = new ManualResetEvent(false);
             Exception startFailure = null;
-            uiThread = new Thread(() =>
+            Thread uiThread = new Thread(() =>
             {
                 try
                 {
@@ -182,8 +181,7 @@ namespace DominoAddin.Tests
 
         public static object Call(object owner, string method, params object[] args)
         {
-            Type type = owner as Type ?? owner.GetType();
-            return type.GetMethod(method, BindingFlags.Static | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(owner is Type ? null : owner, args);
+            return owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, args);
         }
 
         /// <summary>
@@ -198,18 +196,14 @@ namespace DominoAddin.Tests
         }
 
         /// <summary>
-        /// Waits, with the UI thread's messages handled, until the condition holds.
+        /// Waits until the condition holds.
         /// </summary>
-        public static void WaitFor(Func<bool> condition)
+        private static void WaitFor(Func<bool> condition)
         {
             DateTime end = DateTime.Now.AddSeconds(30);
             while (!condition())
             {
                 Assert.True(DateTime.Now < end, "timed out");
-                if (Thread.CurrentThread == uiThread)
-                {
-                    Application.DoEvents();
-                }
                 Thread.Sleep(20);
             }
         }
