@@ -84,8 +84,8 @@ namespace DominoAddin
             // MailCleanupProgressForm
             // 
             this.AcceptButton = this.buttonClose;
-            this.ClientSize = new System.Drawing.Size(360, 107);
             this.ControlBox = false;
+            this.ClientSize = new System.Drawing.Size(360, 107);
             this.Controls.Add(this.labelState);
             this.Controls.Add(this.progressBar);
             this.Controls.Add(this.buttonClose);

@@ -287,7 +287,7 @@ namespace DominoAddin
             if (this.findRoomsSitePicker.InvokeRequired)
             {
                 PopulateSitesInfoCB d = new PopulateSitesInfoCB(this.populateSitesInfo);
-                this.Invoke(d, new object[] { allsites });
+                this.findRoomsSitePicker.Invoke(d, new object[] { allsites });
             }
             else
             {
@@ -534,7 +534,7 @@ namespace DominoAddin
             RefreshListOfAvailableRooms(timeToWait);
         }
 
-        // convert a local DateTime into time as per selected TimeZone info
+        // convert a DateTime chosen in the selected TimeZone into UTC
         private DateTime toTimeInSelectedTimezone(DateTime localTime)
         {
             // returns -1 if nothing is selected
@@ -550,9 +550,9 @@ namespace DominoAddin
             // retrieve the timezone info for the given index
             TimeZoneInfo destinationTimezoneInfo = TimeZoneInfo.FindSystemTimeZoneById(timezoneIds[currentSelectedIndex]);
 
-            TraceMsg.Verbose("local time " + localTime.ToString() + " dest timezone info " + destinationTimezoneInfo.DisplayName + " dest time " + TimeZoneInfo.ConvertTime(localTime, destinationTimezoneInfo).ToString());
-            // localTime is converted from this machine's zone into the zone picked by the user.
-            return TimeZoneInfo.ConvertTime(localTime, destinationTimezoneInfo);
+            TraceMsg.Verbose("local time " + localTime.ToString() + " dest timezone info " + destinationTimezoneInfo.DisplayName + " UTC time " + TimeZoneInfo.ConvertTimeToUtc(localTime, destinationTimezoneInfo).ToString());
+            // localTime is a wall-clock time in the zone picked by the user; it is converted to UTC.
+            return TimeZoneInfo.ConvertTimeToUtc(localTime, destinationTimezoneInfo);
         }
 
         // retrieve the selected timezone id
@@ -578,7 +578,7 @@ namespace DominoAddin
             }
         }
 
-        // get the start time in the selected TimeZone
+        // get the start time chosen in the selected TimeZone, in UTC
         internal System.DateTime getStartTimeinZone
         {
             get

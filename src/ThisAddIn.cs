@@ -114,7 +114,8 @@ namespace DominoAddin
             m_Inspectors.Remove((OutlookInspector)sender);
         }
 
-        // Sending as another account needs the right to create items in that mailbox.
+        // Sending as another account needs the right to create items in that mailbox, and for a
+        // mail, access to its mail and not only its calendar.
         private void Application_ItemSend(object Item, ref bool Cancel)
         {
             if (!(Item is Outlook.MailItem || Item is Outlook.MeetingItem) || SharedRibbon.SendingAsMyself(Item))
@@ -124,7 +125,7 @@ namespace DominoAddin
 
             string sender = ((dynamic)Item).SendUsingAccount.CurrentUser.Address;
             DelegateInfo.DelegateAccess access = OutlookInspector.getDelegateAccessInfo(sender);
-            if (access == null || !access.create)
+            if (access == null || !access.create || (Item is Outlook.MailItem && access.what != DelegateInfo.MAIL))
             {
                 if (Item is Outlook.MailItem)
                 {
@@ -213,6 +214,10 @@ namespace DominoAddin
             if (notesIdPassword != null)
             {
                 mail.PropertyAccessor.SetProperty(INTERNET_HEADER + "X-IBM-NOTESIDPW", notesIdPassword);
+            }
+            else
+            {
+                mail.PropertyAccessor.DeleteProperty(INTERNET_HEADER + "X-IBM-NOTESIDPW");
             }
             return true;
         }

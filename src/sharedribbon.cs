@@ -1075,6 +1075,7 @@ namespace DominoAddin
 
                     uiContext.Post(new SendOrPostCallback(unused => mcpf.updateProgress()), null);
                 }
+                GlobalClass.numItemsinTrash = -99;
 
                 uiContext.Post(new SendOrPostCallback(unused =>
                 {

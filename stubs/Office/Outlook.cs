@@ -7,6 +7,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
@@ -506,9 +507,18 @@ namespace Microsoft.Office.Interop.Outlook
             get { return new TimeZone(TimeZoneInfo.FindSystemTimeZoneById((string)Index)); }
         }
 
+        // Outlook's current zone is always one of its own zones: the listed zone that is this
+        // machine's zone or, where the list lacks it, a listed zone with the same offsets all year.
         public TimeZone CurrentTimeZone
         {
-            get { return new TimeZone(TimeZoneInfo.Local); }
+            get
+            {
+                DateTime year = new DateTime(DateTime.UtcNow.Year, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+                TimeZoneInfo local = TimeZoneInfo.Local;
+                IList<TimeZoneInfo> zones = TimeZoneInfo.GetSystemTimeZones();
+                return new TimeZone(zones.FirstOrDefault(z => z.Id == local.Id) ??
+                    zones.FirstOrDefault(z => Enumerable.Range(0, 366).All(d => z.GetUtcOffset(year.AddDays(d)) == local.GetUtcOffset(year.AddDays(d)))) ?? local);
+            }
         }
     }
 
@@ -526,6 +536,11 @@ namespace Microsoft.Office.Interop.Outlook
         public void SetProperty(string SchemaName, object Value)
         {
             properties[SchemaName] = Value;
+        }
+
+        public void DeleteProperty(string SchemaName)
+        {
+            properties.Remove(SchemaName);
         }
     }
 

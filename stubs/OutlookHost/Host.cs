@@ -347,7 +347,10 @@ namespace OutlookHost
         private bool Pressed(IRibbonControl control)
         {
             bool value;
-            pressed.TryGetValue(control.Id + control.Context.GetHashCode(), out value);
+            lock (pressed)
+            {
+                pressed.TryGetValue(control.Id + "/" + control.Context.GetHashCode(), out value);
+            }
             return value;
         }
 
@@ -358,7 +361,10 @@ namespace OutlookHost
             if (e.Name.LocalName == "toggleButton")
             {
                 bool now = !Pressed(control);
-                pressed[control.Id + control.Context.GetHashCode()] = now;
+                lock (pressed)
+                {
+                    pressed[control.Id + "/" + control.Context.GetHashCode()] = now;
+                }
                 Call((string)e.Attribute("onAction"), control, now);
             }
             else
@@ -375,7 +381,9 @@ namespace OutlookHost
 
         public bool Send()
         {
-            bool cancelled = Application.RaiseItemSend(ActiveItem);
+            // Outlook sends a meeting as a meeting request.
+            AppointmentItem appointment = ActiveItem as AppointmentItem;
+            bool cancelled = Application.RaiseItemSend(appointment == null ? ActiveItem : new MeetingItem(Application) { SendUsingAccount = appointment.SendUsingAccount });
             if (!cancelled)
             {
                 Close();
@@ -460,6 +468,14 @@ namespace OutlookHost
                     host.Invalidated.Add(ControlID);
                 }
                 host.output.WriteLine("invalidated " + ControlID);
+                // No toggle button has getPressed, so Office shows an invalidated one unpressed.
+                lock (host.pressed)
+                {
+                    foreach (string key in host.pressed.Keys.Where(k => ControlID == "*" || k.StartsWith(ControlID + "/")).ToList())
+                    {
+                        host.pressed.Remove(key);
+                    }
+                }
             }
         }
     }

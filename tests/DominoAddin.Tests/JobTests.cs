@@ -108,7 +108,7 @@ namespace DominoAddin.Tests
                 Outlook.Drive<MailCleanupProgressForm>(f => Outlook.Click(f, "buttonClose"), f => Outlook.Get<Button>(f, "buttonClose").Enabled);
                 Outlook.Host.Click("MailBoxCleanupButton");
                 Outlook.OnServer(Outlook.USER, u => Assert.Empty(u.Trash));
-                Assert.Equal(0, SharedRibbon.getNumItemsInTrash());
+                Assert.Contains("button MailBoxCleanupButton label=\"Empty Trash\" visible=\"True\" enabled=\"False\"", Outlook.Host.DescribeRibbon());
             });
         }
 
@@ -195,29 +195,28 @@ namespace DominoAddin.Tests
         {
             Outlook.Run(() =>
             {
-                AppointmentItem appointment = Outlook.Host.Appointment(new DateTime(2025, 6, 2, 9, 0, 0), 60);
-                List<string> zones = Outlook.Get<List<string>>(typeof(RoomPickerForm), "timezoneIds");
+                AppointmentItem appointment = Outlook.Host.Appointment(new DateTime(2025, 6, 2, 10, 0, 0), 60);
+                string[] listed = null;
                 Outlook.Drive<RoomPickerForm>(f =>
                 {
-                    Outlook.Get<ComboBox>(f, "findRoomsTimezonePicker").SelectedIndex = zones.IndexOf("Africa/Abidjan");
                     ComboBox sites = Outlook.Get<ComboBox>(f, "findRoomsSitePicker");
                     sites.SelectedIndex = sites.FindStringExact("Stockholm");
                     Outlook.Drive<RoomPickerForm>(g =>
                     {
-                        foreach (ListViewItem room in Outlook.Get<ListView>(g, "listView1").Items)
-                        {
-                            room.Selected = true;
-                        }
+                        ListView rooms = Outlook.Get<ListView>(g, "listView1");
+                        listed = rooms.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                        rooms.Items[0].Selected = true;
+                        rooms.Items[2].Selected = true;
                         Outlook.Click(g, "buttonOK");
                     }, g => Outlook.Get<ListView>(g, "listView1").Enabled);
                 }, f => Outlook.Get<ComboBox>(f, "findRoomsSitePicker").Items.Count == 3);
                 Outlook.Host.Click("DominoRoomFinder");
 
-                Assert.Equal(new string[] { "birch.room@example.com", "pine.hall@example.com" },
-                    appointment.Recipients.Cast<Recipient>().Select(r => r.Name).OrderBy(n => n));
-                Assert.All(appointment.Recipients.Cast<Recipient>(), r => Assert.Equal((int)OlMeetingRecipientType.olResource, r.Type));
-                Assert.Equal("Africa/Abidjan", appointment.StartTimeZone.ID);
-                Assert.Equal(new DateTime(2025, 6, 2, 10, 0, 0), appointment.EndInEndTimeZone);
+                Assert.Equal(new string[] { "Birch Room/Stockholm/Org (4)", "Oak Room/Stockholm/Org (10)", "Pine Hall/Stockholm/Org (20)" }, listed);
+                Assert.Equal(new string[] { "Birch Room/Stockholm/Org <birch.room@example.com> type 3 resolved", "Pine Hall/Stockholm/Org <pine.hall@example.com> type 3 resolved" },
+                    appointment.Recipients.Cast<Recipient>().Select(r => r.Name + " <" + r.Address + "> type " + r.Type + (r.Resolved ? " resolved" : "")).OrderBy(n => n));
+                Assert.Equal(new DateTime(2025, 6, 2, 10, 0, 0), appointment.Start);
+                Assert.Equal(new DateTime(2025, 6, 2, 11, 0, 0), appointment.End);
             });
         }
 
@@ -241,6 +240,11 @@ namespace DominoAddin.Tests
             {
                 UserAccount.notesIdPassword = null;
                 MailItem mail = Outlook.Host.Compose();
+                Outlook.Drive<NotesPasswordForm>(f => Outlook.Click(f, "buttonCancel"));
+                Outlook.Host.Click("MailEncrypt");
+                Assert.Null(mail.PropertyAccessor.GetProperty(HEADER + "X-IBM-ENCRYPT"));
+                Assert.Contains("toggleButton MailEncrypt label=\"Encrypt\" enabled=\"True\" pressed=False", Outlook.Host.DescribeRibbon());
+
                 Outlook.Drive<NotesPasswordForm>(f =>
                 {
                     Outlook.Get<TextBox>(f, "textBoxPW").Text = "id-secret";
@@ -254,6 +258,9 @@ namespace DominoAddin.Tests
 
                 Outlook.Host.Click("MailEncrypt");
                 Assert.Equal("0", mail.PropertyAccessor.GetProperty(HEADER + "X-IBM-ENCRYPT"));
+                Outlook.Host.Click("MailSign");
+                Assert.Equal("0", mail.PropertyAccessor.GetProperty(HEADER + "X-IBM-SIGN"));
+                Assert.Null(mail.PropertyAccessor.GetProperty(HEADER + "X-IBM-NOTESIDPW"));
                 Outlook.Host.From("carl.dahl@example.com");
                 Assert.Contains("toggleButton MailSign label=\"Sign\" enabled=\"False\"", Outlook.Host.DescribeRibbon());
             });
@@ -298,7 +305,10 @@ namespace DominoAddin.Tests
                 using (ZipArchive archive = ZipFile.OpenRead(zip))
                 using (StreamReader tpr = new StreamReader(archive.GetEntry("tpr.txt").Open()))
                 {
-                    Assert.Contains("Customer Description: The quota bar is wrong", tpr.ReadToEnd());
+                    string report = tpr.ReadToEnd();
+                    Assert.Contains("Customer Description: The quota bar is wrong", report);
+                    Assert.Contains("Stored Sites Info: Stockholm#Oslo", report);
+                    Assert.Contains("Config Settings:" + Environment.NewLine + Environment.NewLine + "HTTP_PROTOCOL: http://", report);
                 }
             });
         }
@@ -349,6 +359,10 @@ namespace DominoAddin.Tests
         {
             Outlook.Run(() =>
             {
+                // Bo may create in Carl's calendar only: a meeting goes, a mail does not.
+                Outlook.Host.Appointment(new DateTime(2025, 6, 2, 10, 0, 0), 60);
+                Outlook.Host.From("carl.dahl@example.com");
+                Assert.False(Outlook.Host.Send());
                 Outlook.Host.Compose();
                 Outlook.Host.From("carl.dahl@example.com");
                 Assert.True(Outlook.Host.Send());

@@ -230,6 +230,31 @@ namespace DominoAddin.Tests
         }
 
         [Fact]
+        public void RoomFinder_ListsTheRoomsFreeAtTheChosenTimeInTheChosenZone()
+        {
+            Outlook.Run(() =>
+            {
+                Outlook.Host.Appointment(new DateTime(2025, 6, 2, 10, 0, 0), 60);
+                List<string> zones = Outlook.Get<List<string>>(typeof(RoomPickerForm), "timezoneIds");
+                string[] listed = null;
+                Outlook.Drive<RoomPickerForm>(f =>
+                {
+                    // 10:00 in Lisbon (WET, UTC+1 in June) is 09:00Z, when Oak Room is busy.
+                    Outlook.Get<ComboBox>(f, "findRoomsTimezonePicker").SelectedIndex = zones.IndexOf("Europe/Lisbon");
+                    ComboBox sites = Outlook.Get<ComboBox>(f, "findRoomsSitePicker");
+                    sites.SelectedIndex = sites.FindStringExact("Stockholm");
+                    Outlook.Drive<RoomPickerForm>(g =>
+                    {
+                        listed = Outlook.Get<ListView>(g, "listView1").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                        Outlook.Click(g, "buttonCancel");
+                    }, g => Outlook.Get<ListView>(g, "listView1").Enabled);
+                }, f => Outlook.Get<ComboBox>(f, "findRoomsSitePicker").Items.Count == 3);
+                Outlook.Host.Click("DominoRoomFinder");
+                Assert.Equal(new string[] { "Birch Room/Stockholm/Org (4)", "Pine Hall/Stockholm/Org (20)" }, listed);
+            });
+        }
+
+        [Fact]
         public void DataProtection_RoundTripsAndRefusesForeignData()
         {
             byte[] secret = DataProtection.Protect("bo1234");
