@@ -84,7 +84,6 @@ namespace DominoAddin
             // MailCleanupProgressForm
             // 
             this.AcceptButton = this.buttonClose;
-            this.ControlBox = false;
             this.ClientSize = new System.Drawing.Size(360, 107);
             this.Controls.Add(this.labelState);
             this.Controls.Add(this.progressBar);
@@ -92,6 +91,9 @@ namespace DominoAddin
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Name = "MailCleanupProgressForm";
             this.Text = ThisAddIn.tr("CleanupTitle");
+            // after Text: a form with neither control box nor text has no caption, so its size
+            // would leave the caption out
+            this.ControlBox = false;
             this.ResumeLayout(false);
         }
 

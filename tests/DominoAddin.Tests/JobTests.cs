@@ -105,7 +105,11 @@ namespace DominoAddin.Tests
                     u.Trash.Add(new DominoServer.Mail() { Unid = "AAAA0000BBBB1111CCCC2222DDDD4444", From = "Anna Berg/Org", Subject = "Older", Date = "2024-01-01T00:00:00Z" });
                 });
                 Outlook.Drive<MailCleanupForm>(f => Outlook.Click(f, "buttonOK"));
-                Outlook.Drive<MailCleanupProgressForm>(f => Outlook.Click(f, "buttonClose"), f => Outlook.Get<Button>(f, "buttonClose").Enabled);
+                Outlook.Drive<MailCleanupProgressForm>(f =>
+                {
+                    Assert.Equal(107, f.ClientSize.Height);
+                    Outlook.Click(f, "buttonClose");
+                }, f => Outlook.Get<Button>(f, "buttonClose").Enabled);
                 Outlook.Host.Click("MailBoxCleanupButton");
                 Outlook.OnServer(Outlook.USER, u => Assert.Empty(u.Trash));
                 Assert.Contains("button MailBoxCleanupButton label=\"Empty Trash\" visible=\"True\" enabled=\"False\"", Outlook.Host.DescribeRibbon());
