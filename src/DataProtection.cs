@@ -10,7 +10,7 @@ namespace DominoAddin
         /// </summary>
         public static byte[] Protect(string data)
         {
-            var arr = Encoding.ASCII.GetBytes(data);
+            var arr = Encoding.UTF8.GetBytes(data);
             return Protect(arr);
         }
 
@@ -46,7 +46,7 @@ namespace DominoAddin
                 return null;
             // This must decode with the same encoding Protect used, or the round trip will not
             // return the original text.
-            var str = Encoding.ASCII.GetString(arr);
+            var str = Encoding.UTF8.GetString(arr);
             return str;
         }
 

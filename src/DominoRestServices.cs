@@ -39,6 +39,10 @@ namespace DominoAddin
                         }
                         break;
                     }
+                    if (overrideProtocolErrorhandler)
+                    {
+                        throw;
+                    }
                     throw new ArgumentException("Web exception attempting to connect to server.", "GetRestResponseFromURL");
                 }
             }
@@ -148,7 +152,7 @@ namespace DominoAddin
                 {
                     string msg = string.Format(ThisAddIn.tr("TimeoutPrompt"), e.Status.ToString());
                     TraceMsg.Error(msg);
-                    ThisAddIn.MessageBoxError(ThisAddIn.tr("TrustFailureError"));
+                    ThisAddIn.MessageBoxError(msg);
                     throw new ArgumentException("Timeout", "GetResponse");
                 }
                 else
@@ -178,15 +182,17 @@ namespace DominoAddin
             try
             {
                 Stopwatch sw = new Stopwatch();
+                // After a secure channel failure the request is retried with TLS 1.2, never SSL 3.0.
                 if (GlobalClass.useSSLv3)
                 {
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 }
                 ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(SharedRibbon.ValidateRemoteCertificate);
                 sw.Start();
                 response = request.GetResponse() as HttpWebResponse;
-                if(response.ContentType != "application/json" && request.Method != "DELETE")
+                if(response.ContentType.Split(';')[0].Trim() != "application/json" && request.Method != "DELETE")
                 {
+                    response.Close();
                     throw new Exception("Invalid password");
                 }
                 sw.Stop();

@@ -67,7 +67,7 @@ namespace DominoAddin
 
                 if (value == true)
                 {
-                    TraceMsg.Verbose("Trying ssl v3");
+                    TraceMsg.Verbose("Trying TLS 1.2");
 
                 } //end if
                 else
@@ -90,7 +90,7 @@ namespace DominoAddin
                     // The registry value is cast straight to int. A missing key or value gives the
                     // default 20, while a value stored as a string would throw on the cast. The
                     // property setter is used to cache the result.
-                    oooResponseCacheTimeout = (int)Registry.GetValue(keyName, "OOOTimeout", 20);
+                    oooResponseCacheTimeout = (int)(Registry.GetValue(keyName, "OOOTimeout", 20) ?? 20);
                     
                 } //end if
                 
@@ -114,7 +114,7 @@ namespace DominoAddin
                 {
                     string keyName = UserAccount.configSettingsKey;
 
-                    oooRestRequestRetryTimeout = (int)Registry.GetValue(keyName, "RestRequestRetryTimeout", 30);
+                    oooRestRequestRetryTimeout = (int)(Registry.GetValue(keyName, "RestRequestRetryTimeout", 30) ?? 30);
 
                 } //end if
 

@@ -197,10 +197,17 @@ namespace DominoAddin
         public static void clearUserAccount()
         {
             m_userName = "";
+            m_mailFile = "";
             m_dominoServer = "";
             m_oooURL = "";
             m_password = null;
+            m_notesIdPassword = null;
             m_quotaURL = "";
+            m_freeRoomsURL = "";
+            m_directoriesURL = "";
+            m_directoriesInfo = null;
+            m_delegatesListURL = "";
+            m_recentContactsURL = "";
 
             UserAccount.m_basekey = "";
             m_trashURL = "";
@@ -219,6 +226,8 @@ namespace DominoAddin
                     pwform = new NotesPasswordForm();
 
                     DialogResult result = pwform.ShowDialog();
+                    string pw = pwform.getPW;
+                    pwform.Dispose();
                     if (result == DialogResult.Cancel)
                     {
                         notesIdPassword = null;
@@ -226,7 +235,7 @@ namespace DominoAddin
                     }
 
                     if (result == DialogResult.OK)
-                        notesIdPassword = pwform.getPW;
+                        notesIdPassword = pw;
                     else
                     {
                         notesIdPassword = null;
@@ -458,11 +467,11 @@ namespace DominoAddin
             string accountNum = getCurrentAccountNumber(currentProfileKey, curMailAddr);
             string key = @"HKEY_CURRENT_USER\" + @currentProfileKey + accountNum + @"\";
 
-            byte[] serverFromRegistry = null;
-            serverFromRegistry = (byte[])(Registry.GetValue(key.ToString(), "EAS Server URL", (byte[])null));
+            object serverFromRegistry = null;
+            serverFromRegistry = Registry.GetValue(key.ToString(), "EAS Server URL", (byte[])null);
             if (serverFromRegistry != null)
             {
-                string server = System.Text.Encoding.Unicode.GetString(serverFromRegistry);
+                string server = serverFromRegistry as string ?? System.Text.Encoding.Unicode.GetString((byte[])serverFromRegistry);
                 server = server.Replace("\0", "");
                 if (server.Contains(@"traveler/delegate"))
                 {
@@ -1068,7 +1077,7 @@ namespace DominoAddin
                                 break;
                             }
 
-                            retVal = GlobalClass.HTTP_PROTOCOL + UserAccount.m_dominoServer + retVal;
+                            retVal = GlobalClass.HTTP_PROTOCOL + server + retVal;
                             break;
                         }
                         else
@@ -1085,7 +1094,7 @@ namespace DominoAddin
                 TraceMsg.Error(e);
                 if (e.Message.Contains("disabled"))
                 {
-                    return null;
+                    return "disabled";
                 }
                 else
                 {
@@ -1150,7 +1159,7 @@ namespace DominoAddin
                 else if (UserAccount.m_freeRoomsURL.Equals("disabled"))
                 {
                     TraceMsg.Error("freeRoomsURL set to disabled");
-                    ThisAddIn.MessageBoxError(ThisAddIn.tr("QuotaDisabledOnMailFile"));
+                    ThisAddIn.MessageBoxError(ThisAddIn.tr("FreeBusyServiceDisabled"));
                 }
 
                 return UserAccount.m_freeRoomsURL;
@@ -1358,12 +1367,17 @@ namespace DominoAddin
 
                         do
                         {
+                            if (pwform != null)
+                            {
+                                pwform.Dispose();
+                            }
 
                             pwform = new PasswordForm();
                             DialogResult result = pwform.ShowDialog();
 
                             if (result == DialogResult.Cancel)
                             {
+                                pwform.Dispose();
                                 UserAccount.cancelledByUser = true;
                                 return null;
                             }
@@ -1406,6 +1420,7 @@ namespace DominoAddin
 
                         // check to see if the user wants to save the password
                         bool savePW = pwform.getsavePW;
+                        pwform.Dispose();
                         if (savePW)
                         {
                             protectedPw = DataProtection.Protect(pw);
@@ -1673,7 +1688,7 @@ namespace DominoAddin
                 new System.Threading.Thread(delegate ()
                 {
                     TrackFolderInfo(folderTracking);
-                }).Start();
+                }) { IsBackground = true }.Start();
             }
 
 

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Outlook;
@@ -18,6 +20,30 @@ namespace DominoAddin.Tests
         private static string Url(string path)
         {
             return "http://" + Outlook.ServerAddress + path;
+        }
+
+        /// <summary>
+        /// A server on a free loopback port that answers one request with the given reply.
+        /// </summary>
+        private static string ServeOnce(string contentType, string body)
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            listener.BeginGetContext(r =>
+            {
+                HttpListenerResponse response = listener.EndGetContext(r).Response;
+                response.ContentType = contentType;
+                byte[] bytes = Encoding.UTF8.GetBytes(body);
+                response.OutputStream.Write(bytes, 0, bytes.Length);
+                response.Close();
+                listener.Close();
+            }, null);
+            return url;
         }
 
         [Fact]
@@ -53,6 +79,8 @@ namespace DominoAddin.Tests
                 Assert.True(UserAccount.isSameUser(Outlook.ServerAddress, "Bo Ek/Org", Outlook.ServerAddress, Outlook.USER));
                 Assert.False(UserAccount.isSameUser(Outlook.ServerAddress, "Anna Berg/Org", Outlook.ServerAddress, Outlook.USER));
                 Assert.False(UserAccount.isSameUser("other:1", Outlook.USER, Outlook.ServerAddress, Outlook.USER));
+                Assert.True(UserAccount.testIfDelegateAccount("carl.dahl@example.com"));
+                Assert.False(UserAccount.testIfDelegateAccount(Outlook.USER));
             });
         }
 
@@ -73,6 +101,10 @@ namespace DominoAddin.Tests
                     Assert.Equal("", Registry.GetValue(Outlook.AccountKey + Outlook.USER, "Password", null));
 
                     Registry.SetValue(Outlook.AccountKey + Outlook.USER, "Password", saved);
+                    Assert.Equal(1, DominoRestServices.getRestData<DominoServices>(ServeOnce("application/json; charset=UTF-8",
+                        "{\"services\":[{\"name\":\"Mail\",\"enabled\":true,\"href\":\"/api/mail\"}]}")).Services.Count);
+                    Assert.Equal(saved, Registry.GetValue(Outlook.AccountKey + Outlook.USER, "Password", null));
+
                     Assert.Null(DominoRestServices.getDelegateInfo("nobody@example.com"));
                     Assert.True(GlobalClass.skipRestCall());
                 }
@@ -260,6 +292,7 @@ namespace DominoAddin.Tests
             byte[] secret = DataProtection.Protect("bo1234");
             Assert.NotEqual(Encoding.ASCII.GetBytes("bo1234"), secret);
             Assert.Equal("bo1234", DataProtection.Unprotect(secret));
+            Assert.Equal("Bjärne", DataProtection.Unprotect(DataProtection.Protect("Bjärne")));
             Assert.Null(DataProtection.Unprotect(new byte[] { 1, 2, 3, 4 }));
         }
     }
