@@ -1288,7 +1288,7 @@ namespace DominoAddin
                         throw new ArgumentException("Server not responding", "AuthenticateWithServer");
                     }
 
-                    if (!response.ContentType.Equals("application/json"))
+                    if (!response.ContentType.Split(';')[0].Trim().Equals("application/json"))
                     {
                         throw new ArgumentException("Invalid Password", "AuthenticateWithServer");
                     }
@@ -1681,7 +1681,7 @@ namespace DominoAddin
         public static void enableFolderTracking()
         {
             String basekey = configSettingsKey;
-            int folderTracking = (int)Registry.GetValue(basekey, "FolderTracking", 0);
+            int folderTracking = (int)(Registry.GetValue(basekey, "FolderTracking", 0) ?? 0);
 
             if (folderTracking > 0)
             {
