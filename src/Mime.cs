@@ -23,11 +23,10 @@ namespace DominoAddin
         /* Extracts the content type from the given MIME text */
         private static string ExtractContentType(string text)
         {
-            // If "Content-Type:" is absent, IndexOf gives -1 and the next IndexOf throws; the
-            // value must also end in ';', so a bare "Content-Type: text/plain" line with no
-            // parameters throws here too.
+            // If "Content-Type:" is absent, IndexOf gives -1 and the next IndexOf throws. The
+            // value ends at the first ';' or at the end of its line.
             int startIndex = text.IndexOf("Content-Type:");
-            int endIndex = text.IndexOf(";", startIndex);
+            int endIndex = text.IndexOfAny(new char[] { ';', '\r' }, startIndex);
             string c = text.Substring(startIndex, endIndex - startIndex);
             c = c.Trim();
             c = c.Replace("Content-Type: ", "");
@@ -38,13 +37,14 @@ namespace DominoAddin
         private static string Extractcharset(string text)
         {
             int startIndex = 0, endIndex = 0;
-            // The charset runs up to the next CRLF, so any text after it on that line is kept, and
-            // a missing "charset=" makes the searches throw.
+            // The charset runs up to the next ';' or CRLF and may be quoted; without "charset="
+            // the MIME default us-ascii is used.
             endIndex = text.IndexOf("charset=", startIndex);
-            int crlfIndex = text.IndexOf("\r\n", endIndex);
+            if (endIndex == -1) return "us-ascii";
+            int crlfIndex = text.IndexOfAny(new char[] { ';', '\r' }, endIndex);
             String c = text.Substring(endIndex, crlfIndex-endIndex);
             c = c.Trim();
-            c = c.Replace("charset=", "");
+            c = c.Replace("charset=", "").Trim('"');
             return c;
         }
 
@@ -67,8 +67,8 @@ namespace DominoAddin
             // Adding 9 skips past "boundary=". If the header is absent, IndexOf returns -1 and the
             // start becomes 8, so the boundary is read from the wrong place.
             int startIndex = text.IndexOf("boundary=") + 9;
-            int endIndex = text.IndexOf("\r\n", startIndex);
-            string boundary = text.Substring(startIndex, endIndex - startIndex);
+            int endIndex = text.IndexOfAny(new char[] { ';', '\r' }, startIndex);
+            string boundary = text.Substring(startIndex, endIndex - startIndex).Trim('"');
             // The leading CRLF and "--" make each match a delimiter at the start of a line rather
             // than the bare token anywhere in the text.
             boundary = "\r\n--" + boundary;
@@ -148,6 +148,7 @@ namespace DominoAddin
         private static string ExtractCTE(string text)
         {
             int startIndex = text.IndexOf("Content-Transfer-Encoding: ");
+            if (startIndex == -1) return "7bit";
             int endIndex = text.IndexOf("\r\n", startIndex);
             string c = text.Substring(startIndex, endIndex - startIndex);
             c = c.Trim();
@@ -159,7 +160,7 @@ namespace DominoAddin
         private static string ExtractCD(string text)
         {
             int startIndex = text.IndexOf("Content-Disposition: ");
-            int endIndex = text.IndexOf(";", startIndex);
+            int endIndex = text.IndexOfAny(new char[] { ';', '\r' }, startIndex);
             string c = text.Substring(startIndex, endIndex - startIndex);
             c = c.Trim();
             c = c.Replace("Content-Disposition: ", "");
@@ -240,11 +241,10 @@ namespace DominoAddin
             }
 
             startIndex = 0;
-            // The +4 is applied before the -1 test, so a missing blank line yields 3 rather than
-            // -1 and the check below never fires.
-            startIndex = text.IndexOf("\r\n\r\n", startIndex) + 4;
+            startIndex = text.IndexOf("\r\n\r\n", startIndex);
 
             if (startIndex == -1) return text;
+            startIndex += 4;
             endIndex = text.Length;
             String temp2 = text.Substring(startIndex, endIndex - startIndex);
 
@@ -259,8 +259,8 @@ namespace DominoAddin
                     break;
             }
 
-            // Plain text is wrapped, not escaped, so that it can be assigned to HTMLBody.
-            text = "<html>" + body + "</html>";
+            // HTML without an <html> tag is wrapped; plain text is kept as is for the plain Body.
+            text = bHTML ? "<html>" + body + "</html>" : body;
 
             return text;
         }
@@ -331,33 +331,32 @@ namespace DominoAddin
 
                 /* extract general information */
                 string ct = ExtractContentType(mimeText);
-                // The transfer encoding and charset are read from the whole message, which finds
-                // the first match, and are then reused for every part.
-                string cte = ExtractCTE(mimeText);
-                string charset = Extractcharset(mimeText);
 
                 /* extract parts and looks for known content types */
                 List<String> parts = new List<String>();
                 parts = ExtractParts(mimeText, ct);
 
                 int i = 0;
-                // For multipart/mixed, part 0 is the outer header block, so it is skipped.
-                if (ct.Equals("multipart/mixed")) i = 1;
+                // For multipart, part 0 is the outer header block, so it is skipped.
+                if (ct.Contains("multipart")) i = 1;
 
                 for (; i < parts.Count; i++)
                 {
                     ct = ExtractContentType(parts[i]);
+                    // Each part has its own transfer encoding and charset.
+                    string cte = ExtractCTE(parts[i]);
+                    string charset = Extractcharset(parts[i]);
                     switch (ct)
                     {
                         case "text/plain":
-                            // plain text is converted in this case into the HTML body.
+                            // plain text goes into the plain body.
                             var textbody = ExtractBody(parts[i], false, cte, charset);
                             if (cte.Equals("quoted-printable"))
                             {
                                 // handle UTF-8
                                 try
                                 {
-                                    byte[] bytes = DecodeQP(textbody, true, charset);
+                                    byte[] bytes = DecodeQP(textbody, false, charset);
                                     textbody = Encode(bytes, charset);
                                 }
                                 catch(System.Exception E)
@@ -366,9 +365,9 @@ namespace DominoAddin
                                 }
                             }
 
-                            // Each text part overwrites HTMLBody, so the last text part in the
+                            // Each text part overwrites the body, so the last text part in the
                             // list wins.
-                            mailItem.HTMLBody = textbody;
+                            mailItem.Body = textbody;
                             break;
                         case "text/html":
                             var body = ExtractBody(parts[i], true, cte, charset);
@@ -377,7 +376,7 @@ namespace DominoAddin
                                 // handle UTF-8
                                 try
                                 {
-                                    byte[] bytes = DecodeQP(body, true, charset);
+                                    byte[] bytes = DecodeQP(body, false, charset);
                                     body = Encode(bytes, charset);
                                 }
                                 catch(System.Exception E)
@@ -390,7 +389,9 @@ namespace DominoAddin
                             break;
 
                         case "multipart/mixed":
-                            // A nested mixed part is converted recursively into the same mail
+                        case "multipart/alternative":
+                        case "multipart/related":
+                            // A nested multipart part is converted recursively into the same mail
                             // item.
                             convertMimeToMailItem(parts[i], mailItem);
                             continue;               
@@ -408,7 +409,7 @@ namespace DominoAddin
                             }
                             else if (cd.Equals("inline"))
                             {
-                                var attachment = mailItem.Attachments.Add(file, Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem, Type.Missing, Type.Missing);
+                                var attachment = mailItem.Attachments.Add(file, Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue, Type.Missing, Type.Missing);
                                 var fileName = Path.GetFileName(file);
                                 var cid = ExtractContentId(parts[i]);
                                 // 0x3712001E is the MAPI attach content-id property; it lets
@@ -454,8 +455,8 @@ namespace DominoAddin
             // bound.
             int destIndex = 0;          /* current index in resultarray                          */
 
-            // Underscores become spaces as in RFC 2047 Q-encoding, so a literal '_' in a body is
-            // lost.
+            // Underscores become spaces as in RFC 2047 Q-encoding; bodies pass false, as there a
+            // '_' is literal.
             if (convertUnderScores)
                 text = text.Replace('_', ' ');
 

@@ -384,7 +384,7 @@ namespace DominoAddin.Tests
                 Assert.StartsWith("<html><body><p>Hello Bo,</p>", mail.HTMLBody);
                 Assert.Equal(2, mail.Attachments.Count);
                 Assert.Equal("logo.png", mail.Attachments[1].FileName);
-                Assert.Equal(OlAttachmentType.olEmbeddeditem, mail.Attachments[1].Type);
+                Assert.Equal(OlAttachmentType.olByValue, mail.Attachments[1].Type);
                 Assert.Equal("logo.png@example.com", mail.Attachments[1].PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E"));
                 Assert.Equal("figures.csv", mail.Attachments[2].FileName);
                 Assert.StartsWith("quarter,", Encoding.UTF8.GetString(mail.Attachments[2].Content));

@@ -174,12 +174,17 @@ namespace DominoAddin.Tests
             Outlook.Run(() =>
             {
                 MailItem mail = new MailItem(Outlook.Host.Application);
-                Mime.convertMimeToMailItem("Content-Type: text/plain; charset=UTF-8\r\nContent-Transfer-Encoding: quoted-printable\r\n\r\nCaf=C3=A9 au=\r\n lait", mail);
-                Assert.Equal("<html>Café au lait</html>", mail.HTMLBody);
+                Mime.convertMimeToMailItem("Content-Type: text/plain; charset=UTF-8\r\nContent-Transfer-Encoding: quoted-printable\r\n\r\nCaf=C3=A9 au=\r\n lait_1\r\n<Anna>", mail);
+                Assert.Equal("Café au lait_1\r\n<Anna>", mail.Body);
 
                 Mime.convertMimeToMailItem("Content-Type: text/plain; charset=UTF-8\r\nContent-Transfer-Encoding: base64\r\n\r\n" +
                     Convert.ToBase64String(Encoding.UTF8.GetBytes("Hej då")), mail);
-                Assert.Equal("<html>Hej då</html>", mail.HTMLBody);
+                Assert.Equal("Hej då", mail.Body);
+
+                Mime.convertMimeToMailItem("Content-Type: multipart/mixed; boundary=\"out\"; x=1\r\n\r\n--out\r\nContent-Type: multipart/alternative; boundary=in\r\n" +
+                    "\r\n--in\r\nContent-Type: text/plain\r\nContent-Transfer-Encoding: 7bit\r\n\r\nCafe\r\n--in\r\n" +
+                    "Content-Type: text/html; charset=\"UTF-8\"; format=flowed\r\nContent-Transfer-Encoding: quoted-printable\r\n\r\n<html>Caf=C3=A9</html>\r\n--in--\r\n--out--\r\n", mail);
+                Assert.Equal("<html>Café</html>", mail.HTMLBody);
 
                 Mime.convertMimeToMailItem("Subject: no content type\r\n\r\nbody", mail);
                 Assert.Equal("message.mht", mail.Attachments[1].FileName);
