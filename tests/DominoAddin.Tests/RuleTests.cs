@@ -27,23 +27,26 @@ namespace DominoAddin.Tests
         /// </summary>
         private static string ServeOnce(string contentType, string body)
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
-            free.Stop();
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add(url);
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            listener.BeginGetContext(r =>
+            listener.BeginAcceptTcpClient(r =>
             {
-                HttpListenerResponse response = listener.EndGetContext(r).Response;
-                response.ContentType = contentType;
-                byte[] bytes = Encoding.UTF8.GetBytes(body);
-                response.OutputStream.Write(bytes, 0, bytes.Length);
-                response.Close();
-                listener.Close();
+                using (TcpClient client = listener.EndAcceptTcpClient(r))
+                using (NetworkStream stream = client.GetStream())
+                {
+                    byte[] buffer = new byte[8192];
+                    string request = "";
+                    while (!request.Contains("\r\n\r\n"))
+                    {
+                        request += Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
+                    }
+                    byte[] reply = Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: " + contentType + "\r\nContent-Length: " +
+                        Encoding.UTF8.GetByteCount(body) + "\r\nConnection: close\r\n\r\n" + body);
+                    stream.Write(reply, 0, reply.Length);
+                }
+                listener.Stop();
             }, null);
-            return url;
+            return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
         }
 
         [Fact]
