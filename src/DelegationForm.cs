@@ -277,11 +277,11 @@ namespace DominoAddin
                                 this.Cursor = Cursors.WaitCursor;
                              	
                         	// The current rights come from the server, or from a pending Add. An
-                        	// Update is queued only when they differ, and it keeps the old entry's
-                        	// type.
+                        	// Update is queued only when they are found and differ, and it keeps the
+                        	// old entry's type.
                         	DelegateInfo dold = getDelegateAccessToOwnMailFile(dnew.getUserId());
                         	
-                                if (!dold.access.SameAs(dnew.access))
+                                if (dold != null && !dold.access.SameAs(dnew.access))
                                 {
                                 	// Preserve type.
                                 	dnew.type = dold.type;
@@ -434,7 +434,7 @@ namespace DominoAddin
 					// Nothing to do if request was successful
 				}
 			}
-			catch(System.ArgumentException ex)
+			catch(System.Exception ex)
 			{
 				TraceMsg.Error("Delegation: delegate deletion failed: "+ex);
 				rc = false;

@@ -79,6 +79,7 @@ namespace DominoAddin
                         
                         // Display the form
                         rpf.ShowDialog();
+                        rpf.Dispose();
 		}
 		
 		void comboBox1_SelectedIndexChanged(object sender, EventArgs e)

@@ -23,16 +23,26 @@ namespace DominoAddin
             Microsoft.Office.Interop.Outlook.MailItem mailItem = this.OutlookItem as Microsoft.Office.Interop.Outlook.MailItem;
             if (mailItem != null)
             {
-                dynamic headers = mailItem.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x007D001E");
+                dynamic headers = "";
+                try
+                {
+                    headers = mailItem.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x007D001E");
+                }
+                catch (System.Runtime.InteropServices.COMException)
+                {
+                    // sent items and drafts carry no transport headers
+                }
                 object DominoSecurityFlags = mailItem.UserProperties["DominoSecurityFlags"];
+                // the signed marker counts only as a header of its own, not as text inside another header
+                bool signedHeader = System.Text.RegularExpressions.Regex.IsMatch(headers, "^X-IBM-SIGNED:", System.Text.RegularExpressions.RegexOptions.Multiline);
 
-                if (headers.Contains("X-IBM-ENCRYPT-PEND:") || headers.Contains("X-IBM-SIGNED") || EncryptionFlagState || SignatureFlagState)
+                if (headers.Contains("X-IBM-ENCRYPT-PEND:") || signedHeader || EncryptionFlagState || SignatureFlagState)
                     this.Visible = true;
 
                 if (headers.Contains("X-IBM-ENCRYPT-PEND") || EncryptionFlagState)
                     EncryptionStatusIcon.Visible = true;
 
-                if (headers.Contains("X-IBM-SIGNED") || SignatureFlagState)
+                if (signedHeader || SignatureFlagState)
                 {
                     SignatureStatusIcon.Visible = true;
                     labelMailSignatureInfo.Text = "Signed by " + mailItem.SenderName;

@@ -99,9 +99,10 @@ namespace DominoAddin
                     // block of exactly the file size.
                     rq.ContentLength = buffer.Length;
 
-                    Stream requestStream = rq.GetRequestStream();
-                    requestStream.Write(buffer, 0, buffer.Length);
-                    requestStream.Close();
+                    using (Stream requestStream = rq.GetRequestStream())
+                    {
+                        requestStream.Write(buffer, 0, buffer.Length);
+                    }
                 }
             }
 
@@ -158,10 +159,10 @@ namespace DominoAddin
             }
             catch (Exception e)
             {
-                // Other failures from GetResponse are only logged here. The ArgumentExceptions
-                // thrown by the WebException handler above are not caught by this sibling clause,
-                // so they reach the caller.
+                // Other failures from GetResponse are logged and passed on to the caller, as are
+                // the ArgumentExceptions thrown by the WebException handler above.
                 TraceMsg.Error(e);
+                throw;
             }
 
             return rq;
@@ -178,12 +179,16 @@ namespace DominoAddin
             keyName = keyName.Replace(@"HKEY_CURRENT_USER\", "");
             try
             {
-                // OpenSubKey returns null for a missing key. The null use that follows throws into
-                // the empty catch, so the report keeps whatever was appended up to that point.
+                // OpenSubKey returns null for a missing key; its values are then left out and the
+                // config settings still follow.
                 RegistryKey key = Registry.CurrentUser.OpenSubKey(keyName);
-                foreach (string keys in key.GetValueNames())
+                if (key != null)
                 {
-                    str.AppendLine(keys.ToString() + ": " + key.GetValue(keys.ToString()));
+                    foreach (string keys in key.GetValueNames())
+                    {
+                        str.AppendLine(keys.ToString() + ": " + key.GetValue(keys.ToString()));
+                    }
+                    key.Close();
                 }
                 str.AppendLine();
                 str.AppendLine("Config Settings:");
@@ -196,6 +201,7 @@ namespace DominoAddin
                 {
                     str.AppendLine(keys.ToString() + ": " + key.GetValue(keys.ToString()));
                 }
+                key.Close();
             }
             catch { }
 
@@ -309,10 +315,9 @@ namespace DominoAddin
                 DirectoryInfo sourceDir = new DirectoryInfo(srcPath);
                 DirectoryInfo destDir = new DirectoryInfo(destPath);
                 string keyName = UserAccount.configSettingsKey;
-                // Registry.GetValue returns the default 1 only when the key exists without
-                // TPR_Days. A missing key yields null, and the unboxing throws into the catch
-                // below, so this folder is skipped.
-                int daysoldFiles = (int)Registry.GetValue(keyName, "TPR_Days", 1);
+                // Registry.GetValue returns the default 1 when the key exists without TPR_Days,
+                // and null when the key is missing, which also gives 1.
+                int daysoldFiles = (int)(Registry.GetValue(keyName, "TPR_Days", 1) ?? 1);
                 CopyDirectory(sourceDir, destDir, daysoldFiles);
 
             }
@@ -378,6 +383,9 @@ namespace DominoAddin
 
                 ///////////////////  Assemble the TPR report  ///////////////////////
 
+                // a staging folder left by an interrupted report would keep its old report
+                if (Directory.Exists(fullPath))
+                    dirDelete(fullPath);
                 createTPRFile(fullPath, prob);
 
                 //get log file base path

@@ -52,7 +52,7 @@ namespace DominoAddin
             }
 
             var builder = new System.Text.StringBuilder(UserAccount.freeRoomsURL);
-            AddArgument(builder, "site", siteName, '?');
+            AddArgument(builder, "site", Uri.EscapeDataString(siteName), '?');
             // Both times are converted to UTC before formatting. The query string therefore does
             // not depend on this machine's zone.
             AddArgument(builder, "start", startTime.ToUniversalTime().ToString(OOOForm.DATE_TIME_FORMAT));
@@ -170,6 +170,7 @@ namespace DominoAddin
                 }
                 catch(Exception ex)
                 {
+                    GlobalClass.showError = true;
                     TraceMsg.Error(ex);
                     continue;
                 }
@@ -254,6 +255,7 @@ namespace DominoAddin
 
             System.Drawing.Graphics g = c.CreateGraphics();
             rtnval = (int)(g.MeasureString(s, c.Font).Width);
+            g.Dispose();
 
             return rtnval;
         }
@@ -540,11 +542,10 @@ namespace DominoAddin
             // returns -1 if nothing is selected
             int currentSelectedIndex = this.findRoomsTimezonePicker.SelectedIndex;
 
-            // When no zone is selected, this returns the current time and does not convert
-            // localTime.
+            // When no zone is selected, localTime is taken as this machine's time.
             if(currentSelectedIndex < 0)
             {
-                return System.DateTime.Now;
+                return localTime.ToUniversalTime();
             }
 
             // retrieve the timezone info for the given index
@@ -689,21 +690,21 @@ namespace DominoAddin
             System.DateTime pstartTime = getStartTimeinZone;
             System.DateTime pendTime = getEndTimeinZone;
 
+            long seqIdBefore;
+
+            // Every refresh bumps this counter and remembers its own value. Later checks
+            // compare against it so that only the most recent request may call the server or
+            // touch the list.
+            lock (this.seqIdLock)
+            {
+                this.requestSeqId++; 
+                seqIdBefore = this.requestSeqId;
+            }
+
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 // set the mouse pointer to hour glass
                 this.uiContext.Post((unused) => { this.Cursor = System.Windows.Forms.Cursors.WaitCursor; }, null);
-
-                long seqIdBefore;
-
-                // Every refresh bumps this counter and remembers its own value. Later checks
-                // compare against it so that only the most recent request may call the server or
-                // touch the list.
-                lock (this.seqIdLock)
-                {
-                    this.requestSeqId++; 
-                    seqIdBefore = this.requestSeqId;
-                }
                 
                 if (siteName != null)
                 {
@@ -724,13 +725,14 @@ namespace DominoAddin
                     }
                 }
 
+                FreeroomResponse rooms;
                 if (siteName != null)
                 {
-                    this.availableRooms = RoomPickerForm.findRoom(capacity, siteName, pstartTime, pendTime);
+                    rooms = RoomPickerForm.findRoom(capacity, siteName, pstartTime, pendTime);
                 }
                 else 
                 {
-                    this.availableRooms = null;
+                    rooms = null;
                 }
 
                 // The request is checked a second time because a newer one may have started while
@@ -743,6 +745,7 @@ namespace DominoAddin
                     {
                         return;
                     }
+                    this.availableRooms = rooms;
                 }
 
                 // change mouse pointer back to default 

@@ -333,8 +333,8 @@ namespace DominoAddin
                 if (ex.Message.Contains("Invalid"))
                 {
                     UserAccount.ClearPassword();
+                    GlobalClass.ClearOOOResponse();
                 }
-                GlobalClass.ClearOOOResponse();
                 return false;
             }
         }
@@ -454,8 +454,10 @@ namespace DominoAddin
 
             string postObj = DominoRestServices.Serialize<OOOResponse>(oooResponseObject);
 
-            putOOOInfo(postObj);
-            GlobalClass.oooResponse = oooResponseObject;
+            if (putOOOInfo(postObj))
+            {
+                GlobalClass.oooResponse = oooResponseObject;
+            }
 
             ribbon.InvalidateControl("Turnoff");
             ribbon.InvalidateControl("label");
@@ -1086,7 +1088,7 @@ namespace DominoAddin
                     }
                 }), null);
 
-                backstage_invalidateQuotaControls();
+                uiContext.Post(new SendOrPostCallback(unused => backstage_invalidateQuotaControls()), null);
                 return;
             });
 

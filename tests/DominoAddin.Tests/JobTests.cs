@@ -59,6 +59,12 @@ namespace DominoAddin.Tests
                 Assert.Equal("Back on Monday", DominoRestServices.getRestData<OOOResponse>(UserAccount.oooURL).message);
                 Assert.Contains("labelControl label label=\"Automatic replies are turned on", Outlook.Host.DescribeRibbon());
 
+                // a turn-off the server never gets leaves the replies shown on
+                Outlook.Server.Stop();
+                Outlook.Host.Click("Turnoff");
+                Outlook.Server.Start(Outlook.Server.Port);
+                Assert.Contains("labelControl label label=\"Automatic replies are turned on", Outlook.Host.DescribeRibbon());
+
                 Outlook.Host.Click("Turnoff");
                 Outlook.OnServer(Outlook.USER, u => Assert.False(u.Ooo.Enabled));
                 Assert.Contains("button Turnoff label=\"Turn off\" visible=\"False\"", Outlook.Host.DescribeRibbon());
@@ -166,6 +172,23 @@ namespace DominoAddin.Tests
                 {
                     Outlook.Get<ListView>(f, "listView1").Items[0].Selected = true;
                     Outlook.Click(f, "buttonRemove");
+                    Outlook.Click(f, "buttonOK");
+                }, f => Outlook.Get<ListView>(f, "listView1").Items.Count == 1);
+                Outlook.Host.Click("AssignDelegate");
+                Outlook.OnServer(Outlook.USER, u => Assert.Null(carl()));
+
+                // a change of rights for a delegate the server has just dropped queues nothing
+                Outlook.OnServer(Outlook.USER, u => u.Delegates.Add(new DominoServer.DelegateEntry() { Type = "person", Name = "Carl Dahl/Org",
+                    Access = new DominoServer.Access() { What = "calendar", Read = true, Create = true, Edit = true, Delete = true } }));
+                Outlook.Drive<DelegationForm>(f =>
+                {
+                    Outlook.Get<ListView>(f, "listView1").Items[0].Selected = true;
+                    Outlook.Drive<DelegatePrivilegesForm>(p =>
+                    {
+                        Outlook.OnServer(Outlook.USER, u => u.Delegates.Remove(carl()));
+                        Outlook.Click(p, "buttonOK");
+                    }, p => Outlook.Get<RadioButton>(p, "radioButtonCC").Checked);
+                    Outlook.Click(f, "buttonPermissions");
                     Outlook.Click(f, "buttonOK");
                 }, f => Outlook.Get<ListView>(f, "listView1").Items.Count == 1);
                 Outlook.Host.Click("AssignDelegate");
@@ -278,6 +301,12 @@ namespace DominoAddin.Tests
                 Outlook.Host.Read("signed.eml");
                 Assert.Contains("form region: shown, encrypted icon True, signed icon True, \"Signed by Anna Berg\"", Outlook.Host.Show());
                 Outlook.Host.Read("mail.eml");
+                Assert.Contains("form region: hidden", Outlook.Host.Show());
+
+                // the marker named in another header signs nothing
+                string question = Path.Combine(Path.GetTempPath(), "question.eml");
+                File.WriteAllText(question, "From: Dan Fors <dan.fors@example.net>\r\nSubject: Why do some mails say X-IBM-SIGNED?\r\n\r\nDan");
+                Outlook.Host.Read(question);
                 Assert.Contains("form region: hidden", Outlook.Host.Show());
             });
         }

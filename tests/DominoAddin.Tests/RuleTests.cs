@@ -226,6 +226,8 @@ namespace DominoAddin.Tests
                 end.SelectedIndex = 3;
                 Assert.Equal("2h 0min", Outlook.Get<Label>(form, "labelMeetingLen").Text);
                 Assert.Equal(form.getStartTime.Date.AddDays(1), form.getEndTime);
+                // with no zone picked the times are this machine's
+                Assert.Equal(form.getEndTime.ToUniversalTime(), form.getEndTimeinZone);
             });
         }
 
