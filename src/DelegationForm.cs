@@ -366,6 +366,7 @@ namespace DominoAddin
 				string userId = di.getUserId();
 				
 				DelegateAccessAnothersAccountForm.handleWebException(we,userId, UserAccount.dominoServer);
+				rc = false;
 			}
 			catch(System.Exception ex)
 			{
