@@ -104,8 +104,8 @@ namespace DominoAddin.Tests
                     Assert.Equal("", Registry.GetValue(Outlook.AccountKey + Outlook.USER, "Password", null));
 
                     Registry.SetValue(Outlook.AccountKey + Outlook.USER, "Password", saved);
-                    Assert.Equal(1, DominoRestServices.getRestData<DominoServices>(ServeOnce("application/json; charset=UTF-8",
-                        "{\"services\":[{\"name\":\"Mail\",\"enabled\":true,\"href\":\"/api/mail\"}]}")).Services.Count);
+                    Assert.Single(DominoRestServices.getRestData<DominoServices>(ServeOnce("application/json; charset=UTF-8",
+                        "{\"services\":[{\"name\":\"Mail\",\"enabled\":true,\"href\":\"/api/mail\"}]}")).Services);
                     Assert.Equal(saved, Registry.GetValue(Outlook.AccountKey + Outlook.USER, "Password", null));
 
                     Assert.Null(DominoRestServices.getDelegateInfo("nobody@example.com"));
