@@ -170,6 +170,14 @@ namespace DominoAddin
             return request;
         }
 
+        /// <summary>
+        /// True when the reply is JSON, whatever parameters (such as a charset) its type names.
+        /// </summary>
+        internal static bool IsJson(HttpWebResponse response)
+        {
+            return response.ContentType.Split(';')[0].Trim() == "application/json";
+        }
+
         internal static HttpWebResponse MakeRestRequest(HttpWebRequest request, bool overrideProtocolErrorhandler = false)
         {
             HttpWebResponse response = null;
@@ -190,7 +198,7 @@ namespace DominoAddin
                 ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(SharedRibbon.ValidateRemoteCertificate);
                 sw.Start();
                 response = request.GetResponse() as HttpWebResponse;
-                if(response.ContentType.Split(';')[0].Trim() != "application/json" && request.Method != "DELETE")
+                if(!IsJson(response) && request.Method != "DELETE")
                 {
                     response.Close();
                     throw new Exception("Invalid password");

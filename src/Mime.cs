@@ -19,6 +19,8 @@ namespace DominoAddin
     /// </summary>
     class Mime
     {
+        /* a header value or parameter ends at the next ';' or at the end of its line */
+        private static readonly char[] HEADER_VALUE_END = { ';', '\r' };
 
         /* Extracts the content type from the given MIME text */
         private static string ExtractContentType(string text)
@@ -26,7 +28,7 @@ namespace DominoAddin
             // If "Content-Type:" is absent, IndexOf gives -1 and the next IndexOf throws. The
             // value ends at the first ';' or at the end of its line.
             int startIndex = text.IndexOf("Content-Type:");
-            int endIndex = text.IndexOfAny(new char[] { ';', '\r' }, startIndex);
+            int endIndex = text.IndexOfAny(HEADER_VALUE_END, startIndex);
             string c = text.Substring(startIndex, endIndex - startIndex);
             c = c.Trim();
             c = c.Replace("Content-Type: ", "");
@@ -41,7 +43,7 @@ namespace DominoAddin
             // the MIME default us-ascii is used.
             endIndex = text.IndexOf("charset=", startIndex);
             if (endIndex == -1) return "us-ascii";
-            int crlfIndex = text.IndexOfAny(new char[] { ';', '\r' }, endIndex);
+            int crlfIndex = text.IndexOfAny(HEADER_VALUE_END, endIndex);
             String c = text.Substring(endIndex, crlfIndex-endIndex);
             c = c.Trim();
             c = c.Replace("charset=", "").Trim('"');
@@ -67,7 +69,7 @@ namespace DominoAddin
             // Adding 9 skips past "boundary=". If the header is absent, IndexOf returns -1 and the
             // start becomes 8, so the boundary is read from the wrong place.
             int startIndex = text.IndexOf("boundary=") + 9;
-            int endIndex = text.IndexOfAny(new char[] { ';', '\r' }, startIndex);
+            int endIndex = text.IndexOfAny(HEADER_VALUE_END, startIndex);
             string boundary = text.Substring(startIndex, endIndex - startIndex).Trim('"');
             // The leading CRLF and "--" make each match a delimiter at the start of a line rather
             // than the bare token anywhere in the text.
@@ -160,7 +162,7 @@ namespace DominoAddin
         private static string ExtractCD(string text)
         {
             int startIndex = text.IndexOf("Content-Disposition: ");
-            int endIndex = text.IndexOfAny(new char[] { ';', '\r' }, startIndex);
+            int endIndex = text.IndexOfAny(HEADER_VALUE_END, startIndex);
             string c = text.Substring(startIndex, endIndex - startIndex);
             c = c.Trim();
             c = c.Replace("Content-Disposition: ", "");

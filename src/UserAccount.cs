@@ -1288,7 +1288,7 @@ namespace DominoAddin
                         throw new ArgumentException("Server not responding", "AuthenticateWithServer");
                     }
 
-                    if (!response.ContentType.Split(';')[0].Trim().Equals("application/json"))
+                    if (!DominoRestServices.IsJson(response))
                     {
                         throw new ArgumentException("Invalid Password", "AuthenticateWithServer");
                     }
