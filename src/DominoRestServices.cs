@@ -31,9 +31,9 @@ namespace DominoAddin
                 {
                     if (e.Status == WebExceptionStatus.SecureChannelFailure)
                     {
-                        if (!GlobalClass.useSSLv3)
+                        if (!GlobalClass.useTLS12)
                         {
-                            GlobalClass.useSSLv3 = true;
+                            GlobalClass.useTLS12 = true;
                             GlobalClass.clearRestError();
                             continue;
                         }
@@ -191,7 +191,7 @@ namespace DominoAddin
             {
                 Stopwatch sw = new Stopwatch();
                 // After a secure channel failure the request is retried with TLS 1.2, never SSL 3.0.
-                if (GlobalClass.useSSLv3)
+                if (GlobalClass.useTLS12)
                 {
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 }

@@ -51,19 +51,19 @@ namespace DominoAddin
             }
         }
 
-        static bool m_usesslv3 = false;
+        static bool m_useTLS12 = false;
 
-        public static bool useSSLv3
+        public static bool useTLS12
         {
             get
             {
-                return m_usesslv3;
+                return m_useTLS12;
 
             } //end get
 
             set
             {
-                m_usesslv3 = value;
+                m_useTLS12 = value;
 
                 if (value == true)
                 {
@@ -77,7 +77,7 @@ namespace DominoAddin
 
             } //end set
 
-        } //end useSSLv3
+        } //end useTLS12
 
         public static int oooResponseCacheTimeout
         {
@@ -106,7 +106,7 @@ namespace DominoAddin
 
         } //end oooResponseCacheTimeout
 
-        public static int oooRestRequestRetryTimeout
+        public static int restRequestRetryTimeout
         {
             get
             {
@@ -114,7 +114,7 @@ namespace DominoAddin
                 {
                     string keyName = UserAccount.configSettingsKey;
 
-                    oooRestRequestRetryTimeout = (int)(Registry.GetValue(keyName, "RestRequestRetryTimeout", 30) ?? 30);
+                    restRequestRetryTimeout = (int)(Registry.GetValue(keyName, "RestRequestRetryTimeout", 30) ?? 30);
 
                 } //end if
 
@@ -128,17 +128,17 @@ namespace DominoAddin
 
             } //end set
 
-        } //end oooRestRequestRetryTimeout
+        } //end restRequestRetryTimeout
 
         public static bool skipRestCall()
         {
             bool returnMe = false;
 
-            // Back-off gate: true while less than oooRestRequestRetryTimeout seconds have passed
+            // Back-off gate: true while less than restRequestRetryTimeout seconds have passed
             // since the last setRestError. With the default of 30, an error at 10:00:00 skips
             // calls until 10:00:30. A default (never set) m_LastRestError is DateTime.MinValue, so
             // this is false until the first error.
-            if (m_LastRestError.AddSeconds(oooRestRequestRetryTimeout) > DateTime.Now)
+            if (m_LastRestError.AddSeconds(restRequestRetryTimeout) > DateTime.Now)
             {
                 TraceMsg.Verbose("skipRestCall returned true");
                 returnMe = true;
@@ -165,7 +165,7 @@ namespace DominoAddin
 
             // Backdates the error time by exactly one retry timeout so skipRestCall returns false
             // at once, while m_LastRestError still holds a real time.
-            m_LastRestError = DateTime.Now.AddSeconds(oooRestRequestRetryTimeout * (-1));
+            m_LastRestError = DateTime.Now.AddSeconds(restRequestRetryTimeout * (-1));
             
         } //end clearRestError
 
@@ -292,25 +292,14 @@ namespace DominoAddin
                     // and clears the "<default>" message.
                     oooResponse = DominoRestServices.getRestData<OOOResponse>(oooURL);
 
-                    oooResponse = oooResponse;
-
                 } //end try
                 catch (Exception ex)
                 {
                     TraceMsg.Error(ex);
 
-                    // Both branches drop the cached response, so after any failure callers see
-                    // null until the next fetch. m_oooResponseTime is not restamped here, so every
-                    // later read retries the fetch.
-                    if (ex.Message.Contains("Cancel") || ex.Message.Contains("disabled"))
-                    {
-                        m_oooResponse = null;
-                    }//end if
-                    else
-                    {
-                        m_oooResponse = null;
-
-                    } //end else
+                    // After any failure callers see null until the next fetch. m_oooResponseTime
+                    // is not restamped here, so every later read retries the fetch.
+                    m_oooResponse = null;
                     
                 } //end catch
 
@@ -420,11 +409,11 @@ namespace DominoAddin
 
             int numItems = numItemsinTrash;
 
-            OOOResponse oooResponse1 = oooResponse;
+            OOOResponse ooo = oooResponse;
 
-            string m_pwURL = UserAccount.pwURL;
+            string pwURL = UserAccount.pwURL;
 
-            string m_StoredSites = UserAccount.storedSitesInfo;
+            string storedSites = UserAccount.storedSitesInfo;
 
             // Clears the marker so later code on this thread id is not treated as the background
             // thread.
@@ -445,9 +434,9 @@ namespace DominoAddin
 
             });
 
-            Thread thLogin = new Thread(th);
+            Thread bgThread = new Thread(th);
 
-            thLogin.Start();
+            bgThread.Start();
 
         } //end RunBackgroundRESTThread
 

@@ -211,7 +211,7 @@ namespace DominoAddin
 
             UserAccount.m_basekey = "";
             m_trashURL = "";
-            GlobalClass.useSSLv3 = false;
+            GlobalClass.useTLS12 = false;
 
             TraceMsg.info("User account info cleared");
         }

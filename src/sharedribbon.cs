@@ -1020,7 +1020,7 @@ namespace DominoAddin
             SynchronizationContext uiContext = SynchronizationContext.Current;
             MailInfo[] mailInfo = null;
 
-            int numItems = GlobalClass.numItemsinTrash = -99;
+            int numItems = GlobalClass.numItemsinTrash = GlobalClass.UNINITIALIZED;
             numItems = GlobalClass.numItemsinTrash;
 
             // populate the contents of the trash folder
@@ -1077,7 +1077,7 @@ namespace DominoAddin
 
                     uiContext.Post(new SendOrPostCallback(unused => mcpf.updateProgress()), null);
                 }
-                GlobalClass.numItemsinTrash = -99;
+                GlobalClass.numItemsinTrash = GlobalClass.UNINITIALIZED;
 
                 uiContext.Post(new SendOrPostCallback(unused =>
                 {
