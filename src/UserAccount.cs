@@ -159,8 +159,7 @@ namespace DominoAddin
 
                     if (fver <= 15.0)
                     {
-                        byte[] b = new byte[2048];
-                        b = (byte[])(Registry.GetValue(basekey, "EAS DeviceId", ""));
+                        byte[] b = (byte[])(Registry.GetValue(basekey, "EAS DeviceId", ""));
 
                         _deviceID = System.Text.Encoding.Unicode.GetString(b);
                     }
@@ -264,8 +263,7 @@ namespace DominoAddin
                 float fver = float.Parse(ver, CultureInfo.InvariantCulture.NumberFormat);
                 if (fver <= 15.0)
                 {
-                    byte[] b = new byte[2048];
-                    b = (byte[])(Registry.GetValue(basekey, "EAS User", ""));
+                    byte[] b = (byte[])(Registry.GetValue(basekey, "EAS User", ""));
 
                     _userName = System.Text.Encoding.Unicode.GetString(b);
                 }
@@ -363,8 +361,8 @@ namespace DominoAddin
 
                         if (fver <= 15.0)
                         {
-                            byte[] emailBytes = (byte[])(Registry.GetValue(subFolder.ToString(), "EAS Server URL", null));
-                            if (emailBytes == null)
+                            byte[] serverBytes = (byte[])(Registry.GetValue(subFolder.ToString(), "EAS Server URL", null));
+                            if (serverBytes == null)
                             {
                                 continue;
                             }
@@ -388,8 +386,8 @@ namespace DominoAddin
                         else
                         {
 
-                            string emailBytes = (string)(Registry.GetValue(subFolder.ToString(), "EAS Server URL", null));
-                            if (emailBytes == null)
+                            string server = (string)(Registry.GetValue(subFolder.ToString(), "EAS Server URL", null));
+                            if (server == null)
                             {
                                 continue;
                             }
@@ -792,9 +790,9 @@ namespace DominoAddin
 
         private static string getDistinguishedName()
         {
-            string file2 = getRESTServiceURL("Mail");
+            string restFile = getRESTServiceURL("Mail");
 
-            if (file2.Equals("disabled"))
+            if (restFile.Equals("disabled"))
             {
                 TraceMsg.Error("Mail Rest server URL disabled");
                 return "disabled";
@@ -802,7 +800,7 @@ namespace DominoAddin
 
             try
             {
-                DominoMailBoxes list = DominoRestServices.getRestData<DominoMailBoxes>(file2);
+                DominoMailBoxes list = DominoRestServices.getRestData<DominoMailBoxes>(restFile);
                 return list.mailboxes[0].owner.distinguishedName;
             }
             catch (Exception e)
@@ -1023,13 +1021,13 @@ namespace DominoAddin
                 DominoMailBoxes list = DominoRestServices.getRestData<DominoMailBoxes>(restFile);
 
                 // loop through the links until we find the requested link
-                foreach (DominoMailBoxes.mailbox l in list.mailboxes)
+                foreach (DominoMailBoxes.mailbox box in list.mailboxes)
                 {
-                    foreach (DominoMailBoxes.link f in l.links)
+                    foreach (DominoMailBoxes.link link in box.links)
                     {
-                        if (f.rel.Equals(linkName))
+                        if (link.rel.Equals(linkName))
                         {
-                            fileUrl = f.href;
+                            fileUrl = link.href;
                             return fileUrl;
                         }
                     }
@@ -1104,13 +1102,13 @@ namespace DominoAddin
 
             return retVal;
         }
-        private static string getServiceURL(String linkRel, String RegistryKey, String service)
+        private static string getServiceURL(String linkRel, String registryKey, String service)
         {
             string basekey = UserAccount.baseKey;
             string userName = UserAccount.userName;
 
             string serviceURL = "";
-            serviceURL = (string)Registry.GetValue(basekey + userName, RegistryKey, "");
+            serviceURL = (string)Registry.GetValue(basekey + userName, registryKey, "");
             if (serviceURL == "")
             {
                 string restFile = getRESTServiceURL(service);
@@ -1341,7 +1339,6 @@ namespace DominoAddin
                 if (UserAccount.m_password == null)
                 {
                     Byte[] protectedPw = null;
-                    Byte[] emptyArry = new Byte[0];
                     string basekey = UserAccount.baseKey;
 
                     try
