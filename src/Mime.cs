@@ -236,9 +236,7 @@ namespace DominoAddin
                     // Adding 7 covers the length of "</html>". If the closing tag is missing,
                     // IndexOf returns -1 and the end becomes 6, so Substring throws.
                     endIndex = text.IndexOf("</html>", startIndex) + 7;
-                    String temp = text.Substring(startIndex, endIndex - startIndex);
-                    text = temp;
-                    return text;
+                    return text.Substring(startIndex, endIndex - startIndex);
                 }
             }
 
@@ -248,16 +246,16 @@ namespace DominoAddin
             if (startIndex == -1) return text;
             startIndex += 4;
             endIndex = text.Length;
-            String temp2 = text.Substring(startIndex, endIndex - startIndex);
+            String content = text.Substring(startIndex, endIndex - startIndex);
 
 
             switch (cte)
             {
                 case "base64":
-                    body = ThisAddIn.Decode64(temp2, charset);
+                    body = ThisAddIn.Decode64(content, charset);
                     break;
                 default:
-                    body = temp2;
+                    body = content;
                     break;
             }
 
@@ -335,8 +333,7 @@ namespace DominoAddin
                 string ct = ExtractContentType(mimeText);
 
                 /* extract parts and looks for known content types */
-                List<String> parts = new List<String>();
-                parts = ExtractParts(mimeText, ct);
+                List<String> parts = ExtractParts(mimeText, ct);
 
                 int i = 0;
                 // For multipart, part 0 is the outer header block, so it is skipped.
@@ -359,7 +356,7 @@ namespace DominoAddin
                                 try
                                 {
                                     byte[] bytes = DecodeQP(textbody, false, charset);
-                                    textbody = Encode(bytes, charset);
+                                    textbody = Decode(bytes, charset);
                                 }
                                 catch(System.Exception E)
                                 {
@@ -379,7 +376,7 @@ namespace DominoAddin
                                 try
                                 {
                                     byte[] bytes = DecodeQP(body, false, charset);
-                                    body = Encode(bytes, charset);
+                                    body = Decode(bytes, charset);
                                 }
                                 catch(System.Exception E)
                                 {
@@ -412,7 +409,6 @@ namespace DominoAddin
                             else if (cd.Equals("inline"))
                             {
                                 var attachment = mailItem.Attachments.Add(file, Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue, Type.Missing, Type.Missing);
-                                var fileName = Path.GetFileName(file);
                                 var cid = ExtractContentId(parts[i]);
                                 // 0x3712001E is the MAPI attach content-id property; it lets
                                 // "cid:" references in the HTML resolve to this attachment.
@@ -556,12 +552,12 @@ namespace DominoAddin
             return resultArray;
 
         }
-        private static string Encode(byte[] array, string charSet)
+        private static string Decode(byte[] array, string charSet)
         {
             string retVal = null;
             // With no charset, ASCII is used and bytes above 0x7F come out as '?'.
             if (string.IsNullOrEmpty(charSet))
-                retVal = System.Text.Encoding.ASCII.GetString(array.ToArray());
+                retVal = System.Text.Encoding.ASCII.GetString(array);
             else
                 retVal = System.Text.Encoding.GetEncoding(charSet).GetString(array);
 
