@@ -120,7 +120,7 @@ namespace DominoAddin
 			{"RECIPIENT_ENTRY_ID", 0xC7180AAA}
 		};
         /// <summary>
-        /// The record list is stored as given. A null list is only detected when parseNK2 runs.
+        /// The record list is stored as given. A null list is only detected when buildNK2 runs.
         /// </summary>
         public NK2Writer(List<RecentContacts.PersonRecord> _personRecords)
         {
@@ -185,11 +185,11 @@ namespace DominoAddin
             return match.Groups[1].Value + domainName;
         }
 
-        /* The parse NK2 method */
-        public byte[] parseNK2()
+        /* Builds the bytes of the NK2 file */
+        public byte[] buildNK2()
         {   
             /* The byte array to return at the end */
-            MemoryStream nk2Stream = new MemoryStream();;
+            MemoryStream nk2Stream = new MemoryStream();
             BinaryWriter outputData = new BinaryWriter(nk2Stream);
 
             try
@@ -198,7 +198,7 @@ namespace DominoAddin
             }
             catch(System.Exception)
             {
-                TraceMsg.Verbose("No person records found in parseNK2");
+                TraceMsg.Verbose("No person records found in buildNK2");
                 // An empty buffer is returned here, and the caller's length check then skips
                 // saving.
                 return nk2Stream.GetBuffer();
@@ -396,7 +396,7 @@ namespace DominoAddin
             if (contacts != null)
             {
                 NK2Writer nk2 = new NK2Writer(contacts);
-                byte[] bytes = nk2.parseNK2();
+                byte[] bytes = nk2.buildNK2();
 
                 if (bytes.Length > 0)
                 {

@@ -190,7 +190,7 @@ namespace DominoAddin.Tests
             {
                 new RecentContacts.PersonRecord() { displayName = "Printer Room", email = "printer-room" },
                 new RecentContacts.PersonRecord() { displayName = "Anna Berg", email = "anna.berg@example.com" },
-            }).parseNK2();
+            }).buildNK2();
             Assert.Equal(new byte[] { 0x0D, 0xF0, 0xAD, 0xBA, 0x0A, 0, 0, 0, 1, 0, 0, 0 }, nk2.Take(12));
             Assert.Equal(1u, BitConverter.ToUInt32(nk2, 12));
             Assert.Equal(11u, BitConverter.ToUInt32(nk2, 16));
@@ -200,7 +200,7 @@ namespace DominoAddin.Tests
             Assert.Equal("anna.berg@example.com\0", Encoding.Unicode.GetString(nk2, 40, length));
             Assert.Equal(0x0FFF0102u, BitConverter.ToUInt32(nk2, 40 + length));
             Assert.Equal(new byte[] { 0, 0, 0, 0, 0x50, 0x4D, 0xF4, 0x7D, 0x72, 0xB6, 0xCA, 0x01 }, nk2.Skip(nk2.Length - 12));
-            Assert.Empty(new NK2Writer(null).parseNK2());
+            Assert.Empty(new NK2Writer(null).buildNK2());
         }
 
         [Fact]
