@@ -465,8 +465,6 @@ namespace DominoAddin
             // from the name picker, so that address becomes the account's display name.
             prfFile = prfFile.Replace(VAR_DISP_NAME, delegatorName);
 
-            string prfString = prfFile;
-
             try
             {
                 // The file path is fixed, so a file left by an earlier run is removed before
@@ -477,7 +475,7 @@ namespace DominoAddin
                     TraceMsg.Error("Deleting existing PRF file. This may be an error.");
                     System.IO.File.Delete(getPRFFilePathName());
                 }
-                File.WriteAllText(getPRFFilePathName(), prfString);
+                File.WriteAllText(getPRFFilePathName(), prfFile);
             }
             catch(Exception e)
             {
@@ -522,9 +520,9 @@ namespace DominoAddin
             // in the name is already %2b, so only spaces are touched.
             try
             {
-                var utr = DominoRestServices.getRestData<DominoMailBoxes>(url);
+                var mailBoxes = DominoRestServices.getRestData<DominoMailBoxes>(url);
                 // Only the first returned mailbox is used; further matches are ignored.
-                return utr.mailboxes[0].owner.email;
+                return mailBoxes.mailboxes[0].owner.email;
             }
             catch (Exception)
             {

@@ -99,10 +99,7 @@ namespace DominoAddin
 			                      });
 		}
 		
-		/// <summary>
-		/// Click handler for buttonAssignDelegatesAdd.
-		/// </summary>
-		private void button1_Click(object sender, EventArgs e)
+		private void buttonAssignDelegatesAdd_Click(object sender, EventArgs e)
 		{
 			Microsoft.Office.Interop.Outlook.SelectNamesDialog sd =
 				ThisAddIn.GetApplication.Session.GetSelectNamesDialog();
@@ -652,7 +649,7 @@ namespace DominoAddin
                         resources.ApplyResources(this.buttonAssignDelegatesAdd, "buttonAssignDelegatesAdd");
                         this.buttonAssignDelegatesAdd.Name = "buttonAssignDelegatesAdd";
                         this.buttonAssignDelegatesAdd.UseVisualStyleBackColor = true;
-                        this.buttonAssignDelegatesAdd.Click += new System.EventHandler(this.button1_Click);
+                        this.buttonAssignDelegatesAdd.Click += new System.EventHandler(this.buttonAssignDelegatesAdd_Click);
                         // 
                         // buttonCancel
                         // 

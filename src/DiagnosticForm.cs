@@ -61,7 +61,7 @@ namespace DominoAddin
 		/// <summary>
 		/// Handles buttonOK, which is also the CancelButton, so Escape closes the form as well.
 		/// </summary>
-		void button3_Click(object sender, EventArgs e)
+		void buttonOK_Click(object sender, EventArgs e)
 		{
 			Close();
 		}
@@ -162,7 +162,7 @@ namespace DominoAddin
                         this.buttonOK.DialogResult = System.Windows.Forms.DialogResult.OK;
                         this.buttonOK.Name = "buttonOK";
                         this.buttonOK.UseVisualStyleBackColor = true;
-                        this.buttonOK.Click += new System.EventHandler(this.button3_Click);
+                        this.buttonOK.Click += new System.EventHandler(this.buttonOK_Click);
                         // 
                         // label9
                         // 

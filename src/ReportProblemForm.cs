@@ -184,9 +184,9 @@ namespace DominoAddin
                 RegistryKey key = Registry.CurrentUser.OpenSubKey(keyName);
                 if (key != null)
                 {
-                    foreach (string keys in key.GetValueNames())
+                    foreach (string valueName in key.GetValueNames())
                     {
-                        str.AppendLine(keys.ToString() + ": " + key.GetValue(keys.ToString()));
+                        str.AppendLine(valueName + ": " + key.GetValue(valueName));
                     }
                     key.Close();
                 }
@@ -197,9 +197,9 @@ namespace DominoAddin
                 string keyName2 = UserAccount.configSettingsKey;
                 keyName2 = keyName2.Replace(@"HKEY_CURRENT_USER\", "");
                 key = Registry.CurrentUser.OpenSubKey(keyName2);
-                foreach (string keys in key.GetValueNames())
+                foreach (string valueName in key.GetValueNames())
                 {
-                    str.AppendLine(keys.ToString() + ": " + key.GetValue(keys.ToString()));
+                    str.AppendLine(valueName + ": " + key.GetValue(valueName));
                 }
                 key.Close();
             }
@@ -402,9 +402,9 @@ namespace DominoAddin
                 copyLogFiles(oldLogFilePath, tempLogfolder);
 
                 //copy outlook logging, if exists
-                string spyisidi_path = Path.Combine(tempPath, "outlook logging");
+                string outlookLogFilePath = Path.Combine(tempPath, "outlook logging");
                 tempLogfolder = Path.Combine(fullPath, "outlook logging");
-                copyLogFiles(spyisidi_path, tempLogfolder);
+                copyLogFiles(outlookLogFilePath, tempLogfolder);
 
                 //zip up the temp folder
                 zipFileName += ".zip";

@@ -409,7 +409,7 @@ namespace DominoAddin
 
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void RoomPickerForm_Load(object sender, EventArgs e)
         {
             Microsoft.Office.Interop.Outlook.Inspector curInspector = Globals.ThisAddIn.Application.ActiveInspector();
             if (curInspector == null)
@@ -439,8 +439,8 @@ namespace DominoAddin
             // Sites are loaded on a separate thread so that Load does not block on REST calls.
             if (GlobalClass.skipRestCall() == false)
             {
-                Thread thread2 = new Thread(new ThreadStart(SitesDataThreadFunction));
-                thread2.Start();
+                Thread sitesDataThread = new Thread(new ThreadStart(SitesDataThreadFunction));
+                sitesDataThread.Start();
             }
         }
 
